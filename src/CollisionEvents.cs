@@ -105,7 +105,7 @@ namespace RobotStudio.UI.Simulation
 						{
 							// With fixed virtual time the simulation is paused; otherwise it is
 							// stopped.
-							if (Simulator.ActiveConfiguration.VirtualTimeMode == VirtualTimeMode.Fixed)
+							if (Simulator.ActiveConfiguration.VirtualTimeMode == VirtualTimeMode.TimeSlice)
 								await Simulator.PauseAsync();
 							else
 								await Simulator.StopAsync();

@@ -112,7 +112,7 @@ namespace RobotStudio.UI.Simulation
 				this.numericConnectionPoint.Enabled = this.groupBoxBaseFrames.Enabled = false;
 				this.errorProvider2.SetIconAlignment(this.groupBoxBaseFrames, ErrorIconAlignment.TopRight);
 				this.errorProvider2.SetIconPadding(this.groupBoxBaseFrames, -20);
-				this.errorProvider2.SetError(this.groupBoxBaseFrames, SimulationResource.ErrorMechUnitNoTaskNoSetup);
+				this.errorProvider2.SetError(this.groupBoxBaseFrames, string.Format(SimulationResource.ErrorMechUnitNoTaskNoSetup, this.MechanicalUnit.Name));
 			}
 			else
 			{

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using ABB.Robotics.RobotStudio.Project;
+using static ABB.Robotics.RobotStudio.Project;
 using ABB.Robotics.RobotStudio.Stations;
 
 namespace RobotStudio.UI.Simulation

@@ -267,7 +267,7 @@ namespace RobotStudio.UI.Simulation {
                                       LogMessage(
                                       string.Format(
                                           SimulationResource.WORKOBJECT_CREATED_MESSAGE,
-                                          wobj.Name)));
+                                          wobj.Name, cnvConn.MechanicalUnitName)));
             }
 
             // Applies to a reused work object as well as to a newly created one.

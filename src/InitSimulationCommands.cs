@@ -4,7 +4,7 @@ namespace RobotStudio.UI.Simulation
 	using ABB.Robotics.RobotStudio;
 	using ABB.Robotics.RobotStudio.Environment;
     using ABB.Robotics.RobotStudio.Stations;
-    using ABB.Robotics.RobotStudio.Quantity;
+    using static ABB.Robotics.RobotStudio.Quantity;
     using RobotStudio.UI.DataRecorder;
     using System.Windows.Forms;
     using System.Linq;

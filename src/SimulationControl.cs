@@ -1,10 +1,10 @@
-using DRAVEVIO.Robotics.Math;
-using DRAVEVIO.Robotics.RobotStudio;
-using DRAVEVIO.Robotics.RobotStudio.Environment;
-using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
-using DRAVEVIOInternal.Controller;
-using DRAVEVIOInternal.GUISupport;
+using ABB.Robotics.Math;
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Environment;
+using ABB.Robotics.RobotStudio.Stations;
+using ABB.Robotics.RobotStudio.Stations.Forms;
+using ABBInternal.Controller;
+using ABBInternal.GUISupport;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.GraphicConverters.Collada;
 using RobotStudio.UI.Simulation.Stopwatch;
@@ -44,9 +44,10 @@ namespace RobotStudio.UI.Simulation
       RegisterCommand("SimulationStep", true, true);
       RegisterCommand("SimulationOptions");
 
-      if (DRAVEVIOInternal.GUISupport.AppConfiguration.FeatureLevel == FeatureLevel.Education)
+      if (ABBInternal.GUISupport.AppConfiguration.FeatureLevel == FeatureLevel.Education)
       {
         RegisterCommand("SimulationRecord", true, true);
+        RegisterCommand("SimulationRecordCollada", true, true);
         RegisterCommand("SimulationStopwatch");
       }
 
@@ -172,7 +173,7 @@ namespace RobotStudio.UI.Simulation
 
         // Single stepping needs a fixed time slice, so free-run mode disables Step and reports the
         // reason.
-        if (Simulator.ActiveConfiguration.VirtualTimeMode != VirtualTimeMode.Timed)
+        if (Simulator.ActiveConfiguration.VirtualTimeMode != VirtualTimeMode.TimeSlice)
         {
           disabledReason = SimulationResource.FreeRunError;
           return false;
@@ -227,21 +228,21 @@ namespace RobotStudio.UI.Simulation
                   continue;
                 }
 
-                Services.RobApi.RobControllerExecutionState execStateSr = DRAVEVIOInternal.Controller.VcUtils.GetExecutionState(controller);
+                Services.RobApi.RobControllerExecutionState execStateSr = ABBInternal.Controller.VcUtils.GetExecutionState(controller);
                 if (execStateSr == Services.RobApi.RobControllerExecutionState.Running)
                 {
-                  disabledReason = SimulationResource.DISABLED_EXECUTING;
+                  disabledReason = string.Format(SimulationResource.DISABLED_EXECUTING, controller.DisplayName);
                   return false;
                 }
 
                 if (controller.SystemState != SystemState.AutoMode)
                 {
-                  disabledReason = SimulationResource.DISABLED_NOT_STARTED;
+                  disabledReason = string.Format(SimulationResource.DISABLED_NOT_STARTED, controller.DisplayName);
                   return false;
                 }
-                else if (DRAVEVIOInternal.Controller.VcUtils.IsControllerInSysFail(controller))
+                else if (ABBInternal.Controller.VcUtils.IsControllerInSysFail(controller))
                 {
-                  disabledReason = SimulationResource.DISABLED_SYSFAIL;
+                  disabledReason = string.Format(SimulationResource.DISABLED_SYSFAIL, controller.DisplayName);
                   return false;
                 }
 
@@ -380,10 +381,13 @@ namespace RobotStudio.UI.Simulation
           break;
 
         case "SimulationStopwatch":
-          StopwatchWindow.Show();
+          ShowStopwatchWindow();
           break;                               
       }
     }
+
+    // Mono cannot compile a method that names the WPF-backed StopwatchWindow, so it is shown here.
+    static void ShowStopwatchWindow() => StopwatchWindow.Show();
 
     /// <summary>
     /// Callback for state update events
@@ -439,7 +443,7 @@ namespace RobotStudio.UI.Simulation
                 }
                 catch (Exception ex)
                 {
-                  DRAVEVIO.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(ex);
+                  ABB.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(ex);
                   // A failed export rolls back its undo step; EndUndoStep in finally still closes
                   // it.
                   Project.UndoContext.CancelUndoStep(CancelUndoStepType.Rollback);
@@ -474,7 +478,7 @@ namespace RobotStudio.UI.Simulation
         }
         catch (Exception ex)
         {
-          DRAVEVIO.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(ex);
+          ABB.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(ex);
         }
         finally
         {

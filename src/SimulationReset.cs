@@ -1,7 +1,7 @@
-using DRAVEVIO.Robotics.RobotStudio;
-using DRAVEVIO.Robotics.RobotStudio.Environment;
-using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIOInternal.Controller;
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Environment;
+using ABB.Robotics.RobotStudio.Stations;
+using ABBInternal.Controller;
 using System;
 using System.Collections.Generic;
 using System.Linq;

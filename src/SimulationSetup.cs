@@ -5,12 +5,12 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using RobotStudio.API.Internal;
-using DRAVEVIO.Robotics.RobotStudio;
-using DRAVEVIO.Robotics.RobotStudio.Environment;
-using DRAVEVIOInternal.GUISupport;
-using DRAVEVIOInternal.StationLogic;
-using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIO.Robotics.RobotStudio.Diagnostics;
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Environment;
+using ABBInternal.GUISupport;
+using ABBInternal.StationLogic;
+using ABB.Robotics.RobotStudio.Stations;
+using ABB.Robotics.RobotStudio.Diagnostics;
 
 namespace RobotStudio.UI.Simulation
 {

@@ -53,6 +53,9 @@ namespace RobotStudio.UI.Simulation
 			}
 		}
 
+		// Mono cannot compile a method that names the WPF-backed SimulationSetup, so it is created here.
+		private static System.Windows.Forms.Control CreateSimulationSetup() => new SimulationSetup();
+
 		// Execute the task of the executed command
 		private static void cmd_ExecuteCommand(object sender, ExecuteCommandEventArgs e)
 		{
@@ -67,7 +70,7 @@ namespace RobotStudio.UI.Simulation
 					}
 					else
 					{
-						SimulationSetup setuptab = new SimulationSetup();
+						System.Windows.Forms.Control setuptab = CreateSimulationSetup();
 						// The document tab takes the button's caption as its title.
 						UIEnvironment.Windows.Add(new DocumentWindow("SimulationSetup", setuptab, ((CommandBarButton)CommandBarButton.FromID(e.Id)).Caption));
 					}

@@ -45,7 +45,7 @@ namespace RobotStudio.UI.Simulation
         {
             switch (Simulator.State)
             {
-                case SimulationState.Started:
+                case SimulationState.Running:
                     // Dynamic rendering is on only while running; every paused or stopped state
                     // turns it back off.
                     GraphicControl.RenderDynamic = true;      
@@ -108,7 +108,7 @@ namespace RobotStudio.UI.Simulation
                 {
                     // Only while time advances is the move tied to simulation time; otherwise the
                     // camera is synced directly with the transition in seconds.
-                    if (Simulator.State == SimulationState.Started || Simulator.State == SimulationState.PausedRapidBreakpoint)
+                    if (Simulator.State == SimulationState.Running || Simulator.State == SimulationState.PausedRapidBreakpoint)
                     {
                         //time based
                         var move = new CameraMove(graphicControl, camera, e.Time, transitionTime * 1000);

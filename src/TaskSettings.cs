@@ -1,10 +1,10 @@
 namespace RobotStudio.UI.Simulation
 {
-    using DRAVEVIO.Robotics.RobotStudio;
-    using DRAVEVIO.Robotics.RobotStudio.Controllers;
-    using DRAVEVIO.Robotics.RobotStudio.Diagnostics;
-    using DRAVEVIO.Robotics.RobotStudio.Project;
-    using DRAVEVIO.Robotics.RobotStudio.Stations;
+    using ABB.Robotics.RobotStudio;
+    using ABB.Robotics.RobotStudio.Controllers;
+    using ABB.Robotics.RobotStudio.Diagnostics;
+    using static ABB.Robotics.RobotStudio.Project;
+    using ABB.Robotics.RobotStudio.Stations;
     using RobotStudio.Services.Controller;
     using RobotStudio.Services.Modeling;
     using RobotStudio.Services.RobApi;
@@ -164,7 +164,7 @@ namespace RobotStudio.UI.Simulation
 
                 if (pi.Proc == null)
                 {
-                    errorProvider1.SetError(comboBoxEntryPoint, SimulationResource.ProcedureNotFound);
+                    errorProvider1.SetError(comboBoxEntryPoint, string.Format(SimulationResource.ProcedureNotFound, pi.Name));
                 }
             }
 

@@ -102,7 +102,7 @@ namespace RobotStudio.UI.Simulation {
                 if (Simulator.ActiveConfiguration.SimulatedObjects.Contains(ctrl)) {
                     foreach (var mech in ctrl.MechanicalUnits) {
                         var rbt = mech.Mechanism;
-                        if (rbt != null && rbt.MechanismType == MechanismType.Robot) {
+                        if (rbt != null && rbt.MechanismType == MechanismType.SerialRobot) {
                             var td = GetData(rbt);
                             if (!_sinks.TryGetValue(rbt, out TcpTraceSink sink)) {
                                 sink = new TcpTraceSink(rbt, td);
@@ -170,7 +170,7 @@ namespace RobotStudio.UI.Simulation {
 
         private static void Simulator_StateChanged(object sender, EventArgs e) {
             // Disable the sinks when the simulation ends
-            if (Simulator.State == SimulationState.Completed) {
+            if (Simulator.State == SimulationState.Stopped) {
                 foreach (var s in _sinks.Values) {
                     s.Enabled = false;
                     s.Signals.Clear();

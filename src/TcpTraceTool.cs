@@ -1,6 +1,6 @@
-using DRAVEVIO.Robotics.RobotStudio;
-using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Stations;
+using ABB.Robotics.RobotStudio.Stations.Forms;
 using RobotStudio.UI.DataRecorder;
 using System;
 using System.ComponentModel;
@@ -161,7 +161,7 @@ namespace RobotStudio.UI.Simulation
 
             // On OK the chosen colour is read back from the button's BackColor, so the same
             // handler serves both colour buttons.
-            if (DRAVEVIOInternal.GUISupport.Services.ShowColorDialog((Button)sender, false))
+            if (ABBInternal.GUISupport.Services.ShowColorDialog((Button)sender, false))
             {
                 if (newColorButton == buttonPrimaryColor)
                     SelectedData.PrimaryColor = newColorButton.BackColor.ToArgb();
@@ -188,7 +188,7 @@ namespace RobotStudio.UI.Simulation
         private void DoSelectSignal()
         {
             SelectSignalDlg dlg = new SelectSignalDlg { SignalFilter = s => s.Info.DataType == SignalDataType.Boolean || s.Info.DataType == SignalDataType.Number };
-            if (DRAVEVIOInternal.GUISupport.DialogBox.Show(this, dlg) == DialogResult.OK)
+            if (ABBInternal.GUISupport.DialogBox.Show(this, dlg) == DialogResult.OK)
             {
                 DataRecorderSignal signal = dlg.SelectedSignal;
                 SelectedData.SignalID = signal.Id;
@@ -216,7 +216,7 @@ namespace RobotStudio.UI.Simulation
             dlg.SignalFilter = s => s.Info.DataType == SignalDataType.StringLiteral || s.Info.DataType == SignalDataType.Boolean;
             dlg.SelectedSignals = SelectedData.SelectedEvents;
 
-            if (DRAVEVIOInternal.GUISupport.DialogBox.Show(this, dlg, linkLabelEvents.Text) == DialogResult.OK)
+            if (ABBInternal.GUISupport.DialogBox.Show(this, dlg, linkLabelEvents.Text) == DialogResult.OK)
             {
                 SelectedData.SelectedEvents = dlg.SelectedSignals.ToArray();
                 SetDirty();
@@ -404,17 +404,17 @@ namespace RobotStudio.UI.Simulation
             this.flowLayoutPanelCondition = new System.Windows.Forms.FlowLayoutPanel();
             this.label2 = new System.Windows.Forms.Label();
             this.comboBoxCondition = new System.Windows.Forms.ComboBox();
-            this.numConditionValue1 = new DRAVEVIO.Robotics.RobotStudio.Stations.Forms.NumericTextBox();
+            this.numConditionValue1 = new ABB.Robotics.RobotStudio.Stations.Forms.NumericTextBox();
             this.labelUnit1 = new System.Windows.Forms.Label();
             this.labelAnd = new System.Windows.Forms.Label();
-            this.numConditionValue2 = new DRAVEVIO.Robotics.RobotStudio.Stations.Forms.NumericTextBox();
+            this.numConditionValue2 = new ABB.Robotics.RobotStudio.Stations.Forms.NumericTextBox();
             this.labelUnit2 = new System.Windows.Forms.Label();
             this.buttonSecondaryColor = new System.Windows.Forms.Button();
             this.radioButtonSecondaryColor = new System.Windows.Forms.RadioButton();
             this.radioButtonColorScale = new System.Windows.Forms.RadioButton();
             this.panelColorScale = new System.Windows.Forms.Panel();
-            this.numericTextBoxTo = new DRAVEVIO.Robotics.RobotStudio.Stations.Forms.NumericTextBox();
-            this.numericTextBoxFrom = new DRAVEVIO.Robotics.RobotStudio.Stations.Forms.NumericTextBox();
+            this.numericTextBoxTo = new ABB.Robotics.RobotStudio.Stations.Forms.NumericTextBox();
+            this.numericTextBoxFrom = new ABB.Robotics.RobotStudio.Stations.Forms.NumericTextBox();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.checkBoxColorBySignal = new System.Windows.Forms.CheckBox();
             this.checkBoxClearTrace = new System.Windows.Forms.CheckBox();
@@ -542,7 +542,7 @@ namespace RobotStudio.UI.Simulation
             this.numConditionValue1.MaxValue = 1000000000D;
             this.numConditionValue1.MinValue = -1000000000D;
             this.numConditionValue1.Name = "numConditionValue1";
-            this.numConditionValue1.Quantity = DRAVEVIO.Robotics.RobotStudio.BuiltinQuantity.Unknown;
+            this.numConditionValue1.Quantity = ABB.Robotics.RobotStudio.BuiltinQuantity.Unknown;
             this.numConditionValue1.ReadOnly = false;
             this.numConditionValue1.ShowLabel = false;
             this.numConditionValue1.StepSize = 1D;
@@ -567,7 +567,7 @@ namespace RobotStudio.UI.Simulation
             this.numConditionValue2.MaxValue = 1000000000D;
             this.numConditionValue2.MinValue = -1000000000D;
             this.numConditionValue2.Name = "numConditionValue2";
-            this.numConditionValue2.Quantity = DRAVEVIO.Robotics.RobotStudio.BuiltinQuantity.Unknown;
+            this.numConditionValue2.Quantity = ABB.Robotics.RobotStudio.BuiltinQuantity.Unknown;
             this.numConditionValue2.ReadOnly = false;
             this.numConditionValue2.ShowLabel = false;
             this.numConditionValue2.StepSize = 1D;
@@ -620,7 +620,7 @@ namespace RobotStudio.UI.Simulation
             this.numericTextBoxTo.MaxValue = 1000000000D;
             this.numericTextBoxTo.MinValue = -1000000000D;
             this.numericTextBoxTo.Name = "numericTextBoxTo";
-            this.numericTextBoxTo.Quantity = DRAVEVIO.Robotics.RobotStudio.BuiltinQuantity.Unknown;
+            this.numericTextBoxTo.Quantity = ABB.Robotics.RobotStudio.BuiltinQuantity.Unknown;
             this.numericTextBoxTo.ReadOnly = false;
             this.numericTextBoxTo.ShowLabel = true;
             this.numericTextBoxTo.StepSize = 1D;
@@ -635,7 +635,7 @@ namespace RobotStudio.UI.Simulation
             this.numericTextBoxFrom.MaxValue = 1000000000D;
             this.numericTextBoxFrom.MinValue = -1000000000D;
             this.numericTextBoxFrom.Name = "numericTextBoxFrom";
-            this.numericTextBoxFrom.Quantity = DRAVEVIO.Robotics.RobotStudio.BuiltinQuantity.Unknown;
+            this.numericTextBoxFrom.Quantity = ABB.Robotics.RobotStudio.BuiltinQuantity.Unknown;
             this.numericTextBoxFrom.ReadOnly = false;
             this.numericTextBoxFrom.ShowLabel = true;
             this.numericTextBoxFrom.StepSize = 1D;

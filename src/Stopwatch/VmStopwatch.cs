@@ -87,7 +87,7 @@ namespace RobotStudio.UI.Simulation.Stopwatch
             // refreshes the items and Insert refreshes the sources.
             if(e.ChangedObject == _simConfig)
             {
-                if(e.ChangeType == ProjectObjectChangeType.Add ||
+                if(e.ChangeType == ProjectObjectChangeType.Added ||
                     e.ChangeType == ProjectObjectChangeType.Both)
                 {
                     RebuildItems(false);
@@ -196,7 +196,7 @@ namespace RobotStudio.UI.Simulation.Stopwatch
         internal IEnumerable<ProjectObject> GetSources(
             StopwatchTriggerType type)
         {
-            if(type == StopwatchTriggerType.IO)
+            if(type == StopwatchTriggerType.Signal)
             {
                 return _ioSources;
             }

@@ -165,7 +165,7 @@ namespace RobotStudio.UI.Simulation.Stopwatch
                 {
                     case StopwatchTriggerType.None:
                         return SimulationResource.None;
-                    case StopwatchTriggerType.Simulation:
+                    case StopwatchTriggerType.Value:
                         return SimulationResource.SimulationStart;
                     case StopwatchTriggerType.Target:
                         var mu = _sw.StartTrigger.Source as RsMechanicalUnit;
@@ -179,7 +179,7 @@ namespace RobotStudio.UI.Simulation.Stopwatch
                             ctrl,
                             task,
                             _sw.StartTrigger.Name);
-                    case StopwatchTriggerType.IO:
+                    case StopwatchTriggerType.Signal:
                         return String.Format("{0}/{1} = {2}",
                             _sw.StartTrigger.Source,
                             _sw.StartTrigger.Name,
@@ -295,7 +295,7 @@ namespace RobotStudio.UI.Simulation.Stopwatch
                 {
                     case StopwatchTriggerType.None:
                         return SimulationResource.None;
-                    case StopwatchTriggerType.Simulation:
+                    case StopwatchTriggerType.Value:
                         return SimulationResource.SimulationStop;
                     case StopwatchTriggerType.Target:
                         var mu = _sw.StopTrigger.Source as RsMechanicalUnit;
@@ -307,7 +307,7 @@ namespace RobotStudio.UI.Simulation.Stopwatch
                             ctrl,
                             task,
                             _sw.StopTrigger.Name);
-                    case StopwatchTriggerType.IO:
+                    case StopwatchTriggerType.Signal:
                         return String.Format("{0}/{1} = {2}",
                             _sw.StopTrigger.Source,
                             _sw.StopTrigger.Name,
