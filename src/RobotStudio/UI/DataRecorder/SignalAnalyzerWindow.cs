@@ -24,6 +24,8 @@ namespace RobotStudio.UI.DataRecorder
 			Sink.SessionAdded += Sink_SessionsChanged;
 			Sink.SessionRemoved += Sink_SessionsChanged;
 			Sink.SessionNameChanged += Sink_SessionsChanged;
+			// Values recorded after a session was added are shown once the run stops.
+			Simulator.StateChanged += Sink_SessionsChanged;
 			Closed += SignalAnalyzerWindow_Closed;
 			Fill();
 		}
@@ -78,6 +80,7 @@ namespace RobotStudio.UI.DataRecorder
 			Sink.SessionAdded -= Sink_SessionsChanged;
 			Sink.SessionRemoved -= Sink_SessionsChanged;
 			Sink.SessionNameChanged -= Sink_SessionsChanged;
+			Simulator.StateChanged -= Sink_SessionsChanged;
 		}
 	}
 }

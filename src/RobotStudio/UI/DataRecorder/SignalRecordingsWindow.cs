@@ -37,6 +37,8 @@ namespace RobotStudio.UI.DataRecorder
 			_sink.SessionAdded += Sink_SessionsChanged;
 			_sink.SessionRemoved += Sink_SessionsChanged;
 			_sink.SessionNameChanged += Sink_SessionsChanged;
+			// Values recorded after a session was added are shown once the run stops.
+			Simulator.StateChanged += Sink_SessionsChanged;
 			Closed += SignalRecordingsWindow_Closed;
 			Fill();
 		}
@@ -73,6 +75,7 @@ namespace RobotStudio.UI.DataRecorder
 			_sink.SessionAdded -= Sink_SessionsChanged;
 			_sink.SessionRemoved -= Sink_SessionsChanged;
 			_sink.SessionNameChanged -= Sink_SessionsChanged;
+			Simulator.StateChanged -= Sink_SessionsChanged;
 		}
 	}
 }
