@@ -107,7 +107,8 @@ namespace ABB.Robotics.RobotStudio.Environment
         // Host: asks the handlers for the state and keeps it; the tracked reason becomes the tooltip.
         public void UpdateUI()
         {
-            var e = new UpdateCommandUIEventArgs(Id);
+            // Handlers start from disabled and enable what they allow; a button nobody updates stays enabled.
+            var e = new UpdateCommandUIEventArgs(Id) { Enabled = UpdateCommandUI == null };
             UpdateCommandUI?.Invoke(this, e);
             Enabled = e.Enabled && !UIEnvironment.CommandsDisabled;
             Checked = e.Checked;

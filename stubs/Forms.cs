@@ -242,6 +242,10 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
         public event EventHandler<SelectedObjectChangingEventArgs> SelectedObjectChanging;
         public event EventHandler SelectedObjectChanged;
 
+        // Host/test hooks: the objects the drop-down offers, and a pick as if the user made it (false when refused).
+        public List<ProjectObject> OfferedObjects { get { Fill(); return combo.Items.OfType<ProjectObject>().ToList(); } }
+        public bool Pick(ProjectObject obj) { UserPick(obj); return selected == obj; }
+
         public void AddValidType(Type type) => validTypes.Add(type);
         public void AddDropDownScope(ProjectObject scope) { if (scope != null) scopes.Add(scope); }
 
