@@ -139,8 +139,11 @@ namespace RobotStudio.UI.Simulation {
                 _previousCnv = cnv;
                 ConveyorConnection cnvConn = new ConveyorConnection();
                 // Added to the layout before naming so the unique-name lookup against cnv sees the
-                // conveyor's existing connections.
+                // conveyor's existing connections. Adding it changes the conveyor: Initializing keeps
+                // that change from reloading the panel over the values about to be applied.
+                Initializing = true;
                 cnv.Layout.ConveyorConnections.Add(cnvConn);
+                Initializing = false;
                 cnvConn.Name = NamingManager.GetUniqueNameFromBaseName(
                                    NamingManager.GetDefaultNameForType(
                                        typeof(ConveyorConnection)),
@@ -220,7 +223,7 @@ namespace RobotStudio.UI.Simulation {
                 }
             }
 
-            if (refreshContent) {
+            if (refreshContent && !Initializing) {
                 connectionPointControl.UpdateContent(
                                 comboConveyors.SelectedItem as Conveyor,
                                 comboMechUnit.SelectedItem as RsMechanicalUnit);

@@ -266,31 +266,49 @@ namespace ABBInternal.Controller
 {
     public static class StationVirtualControllerManager
     {
+        // The controller goes down and comes back in the state it had; each change is announced.
         public static Task RestartController(RsIrc5Controller controller)
         {
-            Logger.AddMessage("Controller restarted: " + controller?.DisplayName);
+            if (controller == null) return Task.CompletedTask;
+            SystemState state = controller.SystemState;
+            controller.SystemState = SystemState.NotStarted;
+            global::RobotStudio.API.Internal.ControllerHelper.RaiseControllerStateChanged(controller);
+            controller.SystemState = state;
+            global::RobotStudio.API.Internal.ControllerHelper.RaiseControllerStateChanged(controller);
+            Logger.AddMessage("Controller restarted: " + controller.DisplayName);
             return Task.CompletedTask;
         }
     }
 
     public static class TaskFrameServices
     {
-        // With alignTaskFrame, the unit's base frame becomes the identity (aligned with the task frame).
-        // Returns whether the base frame changed, i.e. whether the controller needs a restart.
+        // The station's layout goes to the controller: the unit's base frame is put at the connection point on
+        // the belt; with alignTaskFrame the task frame is moved there too, so the base frame becomes the identity.
+        // Returns whether a frame of the controller changed (it then needs a restart).
         public static Task<bool> UpdateConveyorConnectionBaseFrameAsync(ConveyorConnection connection, bool quiet, bool alignTaskFrame)
         {
             RsMechanicalUnit unit = connection?.GetMechanicalUnit();
-            if (unit == null || !alignTaskFrame) return Task.FromResult(false);
-            Matrix4 frame = unit.BaseFrame.Matrix;
-            bool aligned = frame.Translation.AlmostEquals(new Vector3(0, 0, 0), 0.001) && frame.EulerZYX.AlmostEquals(new Vector3(0, 0, 0), 1e-5);
-            if (aligned) return Task.FromResult(false);
-            unit.BaseFrame.Matrix = Matrix4.Identity;
-            return Task.FromResult(true);
+            if (unit == null || !(connection.Parent is Conveyor conveyor)) return Task.FromResult(false);
+            Matrix4 point = conveyor.GetGlobalBeltFrame(connection.TravelOffset);
+            RsTask task = unit.GetTask();
+            bool changed = false;
+            if (alignTaskFrame && task != null && !Same(task.TaskFrame, point)) { task.TaskFrame = point; changed = true; }
+            Matrix4 frame = (task?.TaskFrame ?? Matrix4.Identity).InverseRigid() * point;
+            if (!Same(unit.BaseFrame.Matrix, frame)) { unit.BaseFrame.Matrix = frame; changed = true; }
+            return Task.FromResult(changed);
         }
 
-        // The station keeps its layout; the stand-in's controller has no layout of its own to align to.
-        public static Task<bool> AlignSystemLayoutToConveyorConnection(ConveyorConnection connection, bool quiet, bool alignTaskFrame) =>
-            Task.FromResult(false);
+        // The controller's layout goes to the station: the conveyor is moved so that the connection point lies on
+        // the unit's base frame. The controller keeps its frames, so it needs no restart (false).
+        public static Task<bool> AlignSystemLayoutToConveyorConnection(ConveyorConnection connection, bool quiet, bool alignTaskFrame)
+        {
+            RsMechanicalUnit unit = connection?.GetMechanicalUnit();
+            if (unit != null && connection.Parent is Conveyor conveyor)
+                conveyor.Transform = unit.GetGlobalBaseFrameMatrix() * new Matrix4(new Vector3(-connection.TravelOffset, 0, 0));
+            return Task.FromResult(false);
+        }
+
+        static bool Same(Matrix4 a, Matrix4 b) => global::RobotStudio.Services.Controller.VcManager.AreEqual(a, b, false, 0.001, 1e-5);
     }
 
     public static class VcUtils

@@ -54,14 +54,14 @@ namespace ABB.Robotics.RobotStudio.Stations
         private Mechanism _mechanism;
         private string _taskName;
 
-        public RsMechanicalUnit() { BaseFrame = new RsFrame(null); }
+        public RsMechanicalUnit() { BaseFrame = new RsFrame(() => GetTask()?.TaskFrame ?? Matrix4.Identity); }
 
         public MechanicalUnitType MechanicalUnitType { get => _type; set => Set(ref _type, value); }
         // The mechanism (in the station's graphic components) that this unit moves; may be null.
         public Mechanism Mechanism { get => _mechanism; set => Set(ref _mechanism, value); }
         // Name of the controller task the unit belongs to.
         public string TaskName { get => _taskName; set => Set(ref _taskName, value); }
-        // Base frame relative to the world.
+        // Base frame relative to the task frame of the unit's task (the world when it has no task).
         public RsFrame BaseFrame { get; }
 
         public RsTask GetTask() => (Parent as RsIrc5Controller)?.AllTasks.FirstOrDefault(t => t.Name == _taskName);
@@ -76,6 +76,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         private RsWorkObject _activeWobj;
         private RsToolData _activeTool;
         private string _entryPoint = "main";
+        private Matrix4 _taskFrame = Matrix4.Identity;
 
         public RsTask()
         {
@@ -89,6 +90,8 @@ namespace ABB.Robotics.RobotStudio.Stations
         public ProjectObjectCollection<RsTarget> Targets { get; }
         public RsWorkObject ActiveWorkObject { get => _activeWobj; set => Set(ref _activeWobj, value); }
         public RsToolData ActiveTool { get => _activeTool; set => Set(ref _activeTool, value); }
+        // World frame the base frames of the task's units are given in.
+        public Matrix4 TaskFrame { get => _taskFrame; set => Set(ref _taskFrame, value); }
 
         // One value with the active simulation configuration's task entry point; kept here only while no configuration is active.
         public string EntryPoint
