@@ -326,6 +326,7 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
         protected virtual bool ValidateToolControl() => true;
 
         protected void ValidateToolControlInternal() => EnableApplyButton(ValidateToolControl());
+        internal void Revalidate() => ValidateToolControlInternal();
 
         protected void EnableApplyButton(bool enable)
         {
@@ -363,6 +364,9 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
     {
         static readonly Dictionary<string, ToolHost> hosts = new Dictionary<string, ToolHost>();
         static readonly Dictionary<string, ToolHost> commandHosts = new Dictionary<string, ToolHost>();
+
+        // The host revalidates the active tool when idle, so its Apply button follows edited values.
+        static ToolControlManager() { global::ABB.Robotics.RobotStudio.Environment.UIEnvironment.Idle += (s, e) => ActiveTool?.Revalidate(); }
 
         public static ToolControlBase ActiveTool { get; private set; }
         public static event EventHandler ToolShown;   // sender: the tool
