@@ -128,25 +128,8 @@ namespace RobotStudio.API.Internal
     // Registered simulation actors: the simulator creates them for the configuration it starts.
     public class SimulatorService
     {
-        readonly List<(Type ObjectType, Type ActorType, Func<object, bool> Predicate)> registrations =
-            new List<(Type, Type, Func<object, bool>)>();
-
         public void RegisterSimActorType(Type objectType, Type actorType, Func<object, bool> predicate) =>
-            registrations.Add((objectType, actorType, predicate));
-
-        // New actors for each registration whose type and predicate match the object, initialized with it.
-        public IEnumerable<ISimulationActor> CreateActors(ProjectObject simulatedObject)
-        {
-            var actors = new List<ISimulationActor>();
-            foreach (var r in registrations)
-            {
-                if (!r.ObjectType.IsInstanceOfType(simulatedObject) || (r.Predicate != null && !r.Predicate(simulatedObject))) continue;
-                var actor = (ISimulationActor)Activator.CreateInstance(r.ActorType, true);
-                actor.Initialize(simulatedObject);
-                actors.Add(actor);
-            }
-            return actors;
-        }
+            ABB.Robotics.RobotStudio.Stations.Simulator.RegisterSimActorType(objectType, actorType, predicate);
     }
 
     public class IOEventArgs : EventArgs

@@ -191,8 +191,15 @@ namespace ABB.Robotics.RobotStudio.Stations
         public IOSignalCollection(ProjectObject owner) : base(owner) { Parent = owner; }
         public ProjectObject Parent { get; }
         internal event EventHandler<IOSignalChangedEventArgs> ValueChanged, DefinitionChanged;
-        internal void RaiseValueChanged(IOSignal s) => ValueChanged?.Invoke(Parent, new IOSignalChangedEventArgs(s));
+        // The changed signal heads the smart component change context while its handlers run.
+        internal void RaiseValueChanged(IOSignal s) => InContext(s, () => ValueChanged?.Invoke(Parent, new IOSignalChangedEventArgs(s)));
         internal void RaiseDefinitionChanged(IOSignal s) => DefinitionChanged?.Invoke(Parent, new IOSignalChangedEventArgs(s));
+        internal static void InContext(object item, Action raise)
+        {
+            var sc = global::RobotStudio.API.Internal.ApiServices.Modeling.SmartComponent;
+            sc.PushContext(item);
+            try { raise(); } finally { sc.PopContext(); }
+        }
     }
 
     public static class KnownAttributeKey { public const string Quantity = "Quantity"; }
@@ -256,7 +263,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         public DynamicPropertyCollection(ProjectObject owner) : base(owner) { Parent = owner; }
         public ProjectObject Parent { get; }
         internal event EventHandler<DynamicPropertyChangedEventArgs> ValueChanged, DefinitionChanged;
-        internal void RaiseValueChanged(DynamicProperty p) => ValueChanged?.Invoke(Parent, new DynamicPropertyChangedEventArgs(p));
+        internal void RaiseValueChanged(DynamicProperty p) => IOSignalCollection.InContext(p, () => ValueChanged?.Invoke(Parent, new DynamicPropertyChangedEventArgs(p)));
         internal void RaiseDefinitionChanged(DynamicProperty p) => DefinitionChanged?.Invoke(Parent, new DynamicPropertyChangedEventArgs(p));
     }
 
