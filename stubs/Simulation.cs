@@ -156,6 +156,7 @@ namespace ABB.Robotics.RobotStudio.Stations
                 var t = actor.Start();
                 if (t != null) await t;
             }
+            VirtualController.Start(cfg);
             DataRecorder.StartSinks();
             SetState(SimulationState.Running);
         }
@@ -184,6 +185,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         public static async Task StopAsync()
         {
             if (_state != SimulationState.Running && _state != SimulationState.Resumed) return;
+            VirtualController.Stop();
             var actors = _actors.ToList();
             _actors.Clear();
             foreach (var actor in actors)
@@ -208,6 +210,7 @@ namespace ABB.Robotics.RobotStudio.Stations
             CurrentTime = prev + TimeStep;
             var now = CurrentTime;
             foreach (var actor in _actors.ToList()) actor.BeginSetSimTime(now, prev);
+            VirtualController.Step(now);
             Stepping?.Invoke(null, EventArgs.Empty);
             var station = Station.ActiveStation;
             if (station != null)

@@ -41,9 +41,10 @@ namespace ABB.Robotics.RobotStudio.Stations
         public event EventHandler<IOSignalChangedEventArgs> IOSignalChanged { add => IOSignals.DefinitionChanged += value; remove => IOSignals.DefinitionChanged -= value; }
         public event EventHandler<IOSignalChangedEventArgs> IOSignalValueChanged { add => IOSignals.ValueChanged += value; remove => IOSignals.ValueChanged -= value; }
 
-        // The connection to the running virtual controller; null while none is connected.
+        // A connection set by the host; without one, the controller's own (one per controller) is used.
         public global::RobotStudio.Services.RobApi.RobControllerConnection ControllerConnection { get; set; }
-        public global::RobotStudio.Services.RobApi.RobControllerConnection GetControllerConnection() => ControllerConnection;
+        public global::RobotStudio.Services.RobApi.RobControllerConnection GetControllerConnection() =>
+            ControllerConnection ?? global::RobotStudio.Services.RobApi.RobControllerConnectionExtensions.GetControllerConnection(this);
 
         internal IEnumerable<RsTask> AllTasks => Tasks.Concat(NonMotionTasks);
     }
@@ -121,7 +122,14 @@ namespace ABB.Robotics.RobotStudio.Stations
             .Select(mu => mu.Mechanism).OrderBy(m => m.MechanismType == MechanismType.SerialRobot ? 0 : 1).FirstOrDefault();
     }
 
-    public class RsTarget : ProjectObject { }
+    public class RsTarget : ProjectObject
+    {
+        private RsWorkObject _wobj;
+        public RsTarget() { Frame = new RsFrame(() => _wobj?.Gfx.GlobalMatrix ?? Matrix4.Identity); }
+        // The work object the target is given in; Frame is relative to it (to the world without one).
+        public RsWorkObject WorkObject { get => _wobj; set => Set(ref _wobj, value); }
+        public RsFrame Frame { get; }
+    }
 
     public class RsFrame : ProjectObject
     {
@@ -208,6 +216,17 @@ namespace ABB.Robotics.RobotStudio.Stations
     }
 
     public class RsInstruction : ProjectObject { }
+
+    // A move of the tool's TCP to a target, in a work object (the target's when none is given).
+    public class RsMoveInstruction : RsInstruction
+    {
+        private RsTarget _target;
+        private RsToolData _tool;
+        private RsWorkObject _wobj;
+        public RsTarget Target { get => _target; set => Set(ref _target, value); }
+        public RsToolData Tool { get => _tool; set => Set(ref _tool, value); }
+        public RsWorkObject WorkObject { get => _wobj; set => Set(ref _wobj, value); }
+    }
 
     public class RsActionInstruction : RsInstruction
     {
