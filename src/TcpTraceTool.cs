@@ -45,6 +45,9 @@ namespace RobotStudio.UI.Simulation
         private void comboBoxRobots_SelectedIndexChanged(object sender, EventArgs e)
         {
             var enabled = comboBoxRobots.SelectedItem != null;
+            // Read the colour mode first: the Enabled changes below echo the radio buttons into it.
+            var useColorScale = enabled && SelectedData.UseColorScale;
+            var useSecondaryColor = enabled && SelectedData.UseSecondaryColor;
             checkBoxEnable.Enabled = enabled;
             // The trace settings group is usable only when a robot is selected and tracing is on
             // for it.
@@ -61,8 +64,8 @@ namespace RobotStudio.UI.Simulation
                 buttonPrimaryColor.BackColor = Color.FromArgb(SelectedData.PrimaryColor);
                 buttonSecondaryColor.BackColor = Color.FromArgb(SelectedData.SecondaryColor);
 
-                radioButtonColorScale.Checked = SelectedData.UseColorScale;
-                radioButtonSecondaryColor.Checked = SelectedData.UseSecondaryColor;
+                radioButtonColorScale.Checked = useColorScale;
+                radioButtonSecondaryColor.Checked = useSecondaryColor;
 
                 textBoxSignal.Text = SelectedData.SignalDisplayName;
                 numericTextBoxFrom.Value = SelectedData.ColorMin;
