@@ -337,9 +337,10 @@ namespace ABB.Robotics.RobotStudio
 
             public static string[] GetUndoNames() => _steps.Select(s => s.Name).Reverse().ToArray();
 
+            // Reverts the newest completed step, also from inside a command's open step (e.g. a reset command).
             public static void Undo()
             {
-                if (_marks.Count > 0 || _steps.Count == 0) return;
+                if (_steps.Count == 0) return;
                 Step step = _steps[_steps.Count - 1];
                 _steps.RemoveAt(_steps.Count - 1);
                 Run(step.Reverts);

@@ -244,7 +244,10 @@ namespace ABBInternal.GUISupport
 
         public void SetFilter(string filter) => _dialog.Filter = filter;
 
-        public DialogResult ShowDialog(IWin32Window owner) => _dialog.ShowDialog(owner);
+        // When set, answers instead of showing a window (it may set FileName).
+        public static Func<ShellSaveFileDialog, DialogResult> AutoAnswer;
+
+        public DialogResult ShowDialog(IWin32Window owner) => AutoAnswer != null ? AutoAnswer(this) : _dialog.ShowDialog(owner);
 
         public void Dispose() => _dialog.Dispose();
     }

@@ -30,25 +30,28 @@ namespace RobotStudio.Services.Modeling.BuiltIn
 
 namespace RobotStudio.Services.GraphicConverters.Collada
 {
-    // Writes a minimal COLLADA 1.4.1 scene: one node per graphic component of the station (nested as in the station).
+    // Writes a minimal COLLADA 1.4.1 scene: one node per graphic component of the station (nested as in the station),
+    // and with the animation the recorded frames: their time (s) and the joint values of each recorded mechanism's node.
     public class ColladaExport
     {
         static readonly XNamespace ns = "http://www.collada.org/2005/11/COLLADASchema";
 
         public void Export(string fileName, Station station, object recording, bool includeAnimation)
         {
-            int ids = 0;
+            var ids = new Dictionary<GraphicComponent, string>();
             XElement Node(GraphicComponent gc) =>
-                new XElement(ns + "node", new XAttribute("id", "node" + ++ids), new XAttribute("name", gc.DisplayName ?? ""),
+                new XElement(ns + "node", new XAttribute("id", ids[gc] = "node" + (ids.Count + 1)), new XAttribute("name", gc.DisplayName ?? ""),
                     (gc as IHasGraphicComponents)?.GraphicComponents.Select(Node));
+            string Num(double v) => v.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
 
-            int frames = recording is ICollection c ? c.Count : recording is IEnumerable e ? e.Cast<object>().Count() : 0;
             string now = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
             var scene = new XElement(ns + "visual_scene", new XAttribute("id", "Scene"), new XAttribute("name", station?.DisplayName ?? "Scene"),
-                station?.GraphicComponents.Select(Node));
-            if (includeAnimation)
+                station?.GraphicComponents.Select(Node).ToList());
+            if (includeAnimation && recording is SimRecorder.Recording rec)
                 scene.Add(new XElement(ns + "extra", new XElement(ns + "technique", new XAttribute("profile", "recording"),
-                    new XElement(ns + "frames", frames))));
+                    rec.FrameTimes.Select((t, i) => new XElement(ns + "frame", new XAttribute("time", Num(t / 1000)),
+                        i < rec.FrameJoints.Count ? rec.FrameJoints[i].Where(kv => ids.ContainsKey(kv.Key)).Select(kv =>
+                            new XElement(ns + "joints", new XAttribute("target", "#" + ids[kv.Key]), string.Join(" ", kv.Value.Select(Num)))) : null)))));
 
             new XDocument(new XDeclaration("1.0", "utf-8", null),
                 new XElement(ns + "COLLADA", new XAttribute("version", "1.4.1"),

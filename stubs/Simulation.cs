@@ -62,7 +62,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         static readonly Dictionary<object, bool> _fired = new Dictionary<object, bool>();
         static SimulationConfiguration _active;
         static Project _syncedProject;
-        static SimulationState _state = SimulationState.Stopped;
+        static SimulationState _state = SimulationState.NoSimulationConfiguration;   // until a station with a configuration is open
 
         static Simulator()
         {
@@ -132,6 +132,8 @@ namespace ABB.Robotics.RobotStudio.Stations
             Starting?.Invoke(null, args);
             if (args.Cancel) return;
 
+            // The run's changes join the newest undo step (the Play command's) until it stops.
+            Project.UndoContext.AppendToUndoStep(null);
             CurrentTime = 0;
             _fired.Clear();
             SimRecorder.Clear();
@@ -194,6 +196,7 @@ namespace ABB.Robotics.RobotStudio.Stations
             }
             DataRecorder.StopSinks(CurrentTime / 1000.0);
             SetState(SimulationState.Stopped);
+            Project.UndoContext.EndUndoStep();
         }
 
         // One time step while running; the host window's timer calls it, tests call it directly.
@@ -249,6 +252,8 @@ namespace ABB.Robotics.RobotStudio.Stations
         public class Recording
         {
             public List<double> FrameTimes { get; } = new List<double>();
+            // The joint values of the station's mechanisms at each frame.
+            public List<Dictionary<Mechanism, double[]>> FrameJoints { get; } = new List<Dictionary<Mechanism, double[]>>();
             public List<RecordedEvent> Events { get; } = new List<RecordedEvent>();
         }
         public class RecordedEvent
@@ -262,6 +267,10 @@ namespace ABB.Robotics.RobotStudio.Stations
         public static void RecordEvent(ProjectObject source, SimEventType type, string data)
             => _recording.Events.Add(new RecordedEvent { Time = Simulator.CurrentTime, Source = source, Type = type, Data = data });
         internal static void Clear() => _recording = new Recording();
-        internal static void AddFrame(double time) => _recording.FrameTimes.Add(time);
+        internal static void AddFrame(double time)
+        {
+            _recording.FrameTimes.Add(time);
+            _recording.FrameJoints.Add(Station.ActiveStation?.Mechanisms.ToDictionary(m => m, m => m.GetJointValues()) ?? new Dictionary<Mechanism, double[]>());
+        }
     }
 }

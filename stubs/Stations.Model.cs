@@ -128,7 +128,13 @@ namespace ABB.Robotics.RobotStudio.Stations
 
         public double[] GetJointValues() => (double[])_joints.Clone();
         // The flag is the host's "check limits" switch; the stand-in has no joint limits.
-        public void SetJointValues(double[] values, bool checkLimits) => Set(ref _joints, (double[])(values ?? new double[0]).Clone());
+        public void SetJointValues(double[] values, bool checkLimits)
+        {
+            var old = _joints;
+            _joints = (double[])(values ?? new double[0]).Clone();
+            Project.UndoContext.Record(() => SetJointValues(old, false));
+            NotifyChanged(ProjectObjectChangeType.UpdateState);
+        }
 
         // The task that drives this mechanism: as set, else the task of the mechanical unit that uses it.
         public RsTask Task
