@@ -107,8 +107,9 @@ namespace ABB.Robotics.RobotStudio.Environment
         // Host: asks the handlers for the state and keeps it; the tracked reason becomes the tooltip.
         public void UpdateUI()
         {
-            // Handlers start from disabled and enable what they allow; a button nobody updates stays enabled.
-            var e = new UpdateCommandUIEventArgs(Id) { Enabled = UpdateCommandUI == null };
+            // Handlers start from disabled and enable what they allow; a button nobody updates is
+            // enabled when something handles it.
+            var e = new UpdateCommandUIEventArgs(Id) { Enabled = UpdateCommandUI == null && ExecuteCommand != null };
             UpdateCommandUI?.Invoke(this, e);
             Enabled = e.Enabled && !UIEnvironment.CommandsDisabled;
             Checked = e.Checked;
