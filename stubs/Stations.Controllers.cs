@@ -121,7 +121,14 @@ namespace ABB.Robotics.RobotStudio.Stations
             .Select(mu => mu.Mechanism).OrderBy(m => m.MechanismType == MechanismType.SerialRobot ? 0 : 1).FirstOrDefault();
     }
 
-    public class RsTarget : ProjectObject { }
+    public class RsTarget : ProjectObject
+    {
+        private RsWorkObject _wobj;
+        public RsTarget() { Frame = new RsFrame(() => _wobj?.Gfx.GlobalMatrix ?? Matrix4.Identity); }
+        // The work object the target is given in; Frame is relative to it (to the world without one).
+        public RsWorkObject WorkObject { get => _wobj; set => Set(ref _wobj, value); }
+        public RsFrame Frame { get; }
+    }
 
     public class RsFrame : ProjectObject
     {
@@ -208,6 +215,17 @@ namespace ABB.Robotics.RobotStudio.Stations
     }
 
     public class RsInstruction : ProjectObject { }
+
+    // A move of the tool's TCP to a target, in a work object (the target's when none is given).
+    public class RsMoveInstruction : RsInstruction
+    {
+        private RsTarget _target;
+        private RsToolData _tool;
+        private RsWorkObject _wobj;
+        public RsTarget Target { get => _target; set => Set(ref _target, value); }
+        public RsToolData Tool { get => _tool; set => Set(ref _tool, value); }
+        public RsWorkObject WorkObject { get => _wobj; set => Set(ref _wobj, value); }
+    }
 
     public class RsActionInstruction : RsInstruction
     {
