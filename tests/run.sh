@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
-# Builds the module, the host stand-in and the tests, runs the tests under Mono and Xvfb,
+# Builds the module, the host stand-in, the example and the tests, runs the tests under Mono and Xvfb,
 # and ends with a plain "N passed, M failed" line.
 set -uo pipefail
 cd "$(dirname "$0")/.."
+dotnet build example/Example.csproj -c Release -nologo -v q || exit 1
 dotnet build tests/Simulation.Tests.csproj -c Release -nologo -v q || exit 1
 out=$(mktemp)
 MONO_IOMAP=all xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
