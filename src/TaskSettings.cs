@@ -71,7 +71,9 @@ namespace RobotStudio.UI.Simulation
         private async void UpdateProcedures()
         {
             // Cleared first. If a step below throws, the list keeps what was gathered so far, and
-            // the saved entry point is still restored.
+            // the saved entry point is still restored. The bound combo selects the first item added
+            // to the empty list by itself, so the handler is off while the list is rebuilt.
+            comboBoxEntryPoint.SelectedIndexChanged -= comboBoxEntryPoint_SelectedIndexChanged;
             _procList.Clear();
 
             try
@@ -128,6 +130,7 @@ namespace RobotStudio.UI.Simulation
             // Setting SelectedItem raises SelectedIndexChanged, which writes the same name back
             // through an undo step. Clearing it first means the saved entry point is reselected
             // even when the list is rebuilt.
+            comboBoxEntryPoint.SelectedIndexChanged += comboBoxEntryPoint_SelectedIndexChanged;
             comboBoxEntryPoint.SelectedItem = null;
             string EntryPoint = _cfg.TaskConfigurations[_task].EntryPoint;
             if (!string.IsNullOrEmpty(EntryPoint))

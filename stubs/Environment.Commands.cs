@@ -107,7 +107,8 @@ namespace ABB.Robotics.RobotStudio.Environment
         // Host: asks the handlers for the state and keeps it; the tracked reason becomes the tooltip.
         public void UpdateUI()
         {
-            var e = new UpdateCommandUIEventArgs(Id);
+            // A command starts disabled for its handlers (they enable it); one without handlers stays enabled.
+            var e = new UpdateCommandUIEventArgs(Id) { Enabled = UpdateCommandUI == null };
             UpdateCommandUI?.Invoke(this, e);
             Enabled = e.Enabled && !UIEnvironment.CommandsDisabled;
             Checked = e.Checked;

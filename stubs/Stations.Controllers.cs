@@ -41,9 +41,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         public event EventHandler<IOSignalChangedEventArgs> IOSignalChanged { add => IOSignals.DefinitionChanged += value; remove => IOSignals.DefinitionChanged -= value; }
         public event EventHandler<IOSignalChangedEventArgs> IOSignalValueChanged { add => IOSignals.ValueChanged += value; remove => IOSignals.ValueChanged -= value; }
 
-        // The connection to the running virtual controller; null while none is connected.
-        public global::RobotStudio.Services.RobApi.RobControllerConnection ControllerConnection { get; set; }
-        public global::RobotStudio.Services.RobApi.RobControllerConnection GetControllerConnection() => ControllerConnection;
+        // GetControllerConnection() is the extension in RobApi.cs (one connection per controller).
 
         internal IEnumerable<RsTask> AllTasks => Tasks.Concat(NonMotionTasks);
     }

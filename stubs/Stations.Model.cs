@@ -409,6 +409,18 @@ namespace ABB.Robotics.RobotStudio.Stations
 
         public static void ResetCollisions() => _reported.Clear();
 
+        // While a run steps, the simulator checks after each step; with AutoCheck on outside a run
+        // (option "always"), a part moved or resized by the user is checked at once.
+        static CollisionDetector()
+        {
+            ProjectObject.ProjectObjectChanged += (s, e) =>
+            {
+                if (AutoCheck && e.ChangeType == ProjectObjectChangeType.UpdateState && e.ChangedObject is Part
+                    && Simulator.State != SimulationState.Running && e.ChangedObject.ContainingProject == Station.ActiveStation)
+                    Check(Station.ActiveStation);
+            };
+        }
+
         // Compares the boxes of the parts of each active set (A against B) and reports what started or ended since the last check.
         public static void Check(Station station)
         {
