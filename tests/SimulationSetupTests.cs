@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Controllers;
@@ -39,6 +40,8 @@ namespace Simulation.Tests
             return form;
         }
 
+        const BindingFlags NonPublic = BindingFlags.NonPublic | BindingFlags.Instance;
+
         static T Find<T>(Control panel, string name) where T : Control => (T)panel.Controls.Find(name, true).Single();
 
         static string[] Listed(ComboBox combo) => combo.Items.Cast<object>().Select(o => o.ToString()).ToArray();
@@ -56,10 +59,9 @@ namespace Simulation.Tests
         public void EntryPointCommandMakesTheSelectedProcedureTheEntryPoint()
         {
             var (station, ctrl, task) = Open(("main", 0, false), ("Path_10", 0, false));
-            var path = task.PathProcedures["Path_10"];
             SelectedObjects.Select();
             Assert.False(Host.Button("SimulationEntryPoint").Enabled);
-            SelectedObjects.Select(path);
+            SelectedObjects.Select(task.PathProcedures["Path_10"]);
             Assert.True(Host.Button("SimulationEntryPoint").Enabled);
             Assert.False(Host.Button("SimulationEntryPoint").Checked);
 
@@ -87,7 +89,7 @@ namespace Simulation.Tests
         {
             var (station, ctrl, task) = Open();
             var cfg = Simulator.ActiveConfiguration.ControllerConfigurations[ctrl];
-            var panel = new ControllerSettings(cfg);
+            var panel = new ControllerSettings(cfg);   // as the setup window creates it for a selected controller
             using (Show(panel))
             {
                 var auto = Find<CheckBox>(panel, "checkBoxAutoStart");
@@ -114,7 +116,7 @@ namespace Simulation.Tests
         {
             var (station, ctrl, task) = Open(("main", 0, false), ("Helper", 1, false), ("Hidden", 0, true), ("Path_10", 0, false));
             var cfg = Simulator.ActiveConfiguration.ControllerConfigurations[ctrl];
-            var panel = new TaskSettings(cfg, task);
+            var panel = new TaskSettings(cfg, task);   // as the setup window creates it for a selected task
             using (Show(panel))
             {
                 var combo = Find<ComboBox>(panel, "comboBoxEntryPoint");
@@ -130,8 +132,7 @@ namespace Simulation.Tests
                 Assert.Equal(Find<Label>(panel, "label1").Text + " T_ROB1", Project.UndoContext.GetUndoNames()[0]);
 
                 // Edit opens the controller's user interface at the procedure.
-                typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(edit, new object[] { new LinkLabelLinkClickedEventArgs(null) });
+                typeof(LinkLabel).GetMethod("OnLinkClicked", NonPublic).Invoke(edit, new object[] { new LinkLabelLinkClickedEventArgs(null) });
                 Assert.Equal("IRB_1/RAPID/T_ROB1/Module1/Path_10", ControllerManager.LastUrl);
 
                 // A path procedure the controller does not offer cannot be edited.
@@ -142,7 +143,7 @@ namespace Simulation.Tests
                 task.EntryPoint = "Gone";
                 Assert.Equal(new[] { "main", "Path_10", "Helper", "Hidden", "Gone" }, Listed(combo));
                 Assert.Equal("Gone", combo.Text);
-                var provider = (ErrorProvider)typeof(TaskSettings).GetField("errorProvider1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panel);
+                var provider = (ErrorProvider)typeof(TaskSettings).GetField("errorProvider1", NonPublic).GetValue(panel);
                 Assert.Equal(string.Format(SimulationResource.ProcedureNotFound, "Gone"), provider.GetError(combo));
                 Assert.False(edit.Enabled);
 
