@@ -158,6 +158,8 @@ namespace ABB.Robotics.RobotStudio.UI
     public class WpfTreeView : TreeView
     {
         WpfTreeModel model;
+        // One rebuild handler per children collection, replaced whenever that level is rebuilt.
+        readonly Dictionary<ObservableCollection<WpfTreeNode>, NotifyCollectionChangedEventHandler> watched = new Dictionary<ObservableCollection<WpfTreeNode>, NotifyCollectionChangedEventHandler>();
 
         public WpfTreeModel TreeModel
         {
@@ -169,8 +171,10 @@ namespace ABB.Robotics.RobotStudio.UI
         {
             items.Clear();
             if (parent == null) return;
-            parent.Children.CollectionChanged -= OnChildrenChanged;
-            parent.Children.CollectionChanged += OnChildrenChanged;
+            if (watched.TryGetValue(parent.Children, out var old)) parent.Children.CollectionChanged -= old;
+            NotifyCollectionChangedEventHandler rebuild = (s, e) => Build(items, parent, depth);
+            watched[parent.Children] = rebuild;
+            parent.Children.CollectionChanged += rebuild;
             WpfTreeHeader last = null;
             foreach (var node in parent.Children)
             {
@@ -179,8 +183,6 @@ namespace ABB.Robotics.RobotStudio.UI
                 last = node.Header;
                 items.Add(CreateItem(node, depth));
             }
-
-            void OnChildrenChanged(object s, NotifyCollectionChangedEventArgs e) => Build(items, parent, depth);
         }
 
         TreeViewItem CreateItem(WpfTreeNode node, int depth)
