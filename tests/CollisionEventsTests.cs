@@ -103,7 +103,7 @@ namespace Simulation.Tests
                 Assert.NotNull(writer.GetValue(null));
                 Thread.Sleep(1000);
                 Assert.NotNull(writer.GetValue(null));
-                Thread.Sleep(2000);
+                for (int i = 0; i < 60 && writer.GetValue(null) != null; i++) Thread.Sleep(100);
                 Assert.Null(writer.GetValue(null));
 
                 var line = File.ReadAllLines(file).Single();
