@@ -99,12 +99,12 @@ namespace Simulation.Tests
                 Set("LogFile", file);
                 Host.Click("SimulationPlay");
                 Assert.Empty(Run(Simulator.AdvanceStep));
+                var written = System.Diagnostics.Stopwatch.StartNew();
                 Host.Click("SimulationStop");
                 Assert.NotNull(writer.GetValue(null));
-                Thread.Sleep(1000);
-                Assert.NotNull(writer.GetValue(null));
-                for (int i = 0; i < 60 && writer.GetValue(null) != null; i++) Thread.Sleep(100);
+                while (writer.GetValue(null) != null && written.ElapsedMilliseconds < 8000) Thread.Sleep(50);
                 Assert.Null(writer.GetValue(null));
+                Assert.InRange(written.ElapsedMilliseconds, 1900, 8000);
 
                 var line = File.ReadAllLines(file).Single();
                 int colon = line.IndexOf(": " + SimulationResource.COLLISION_COLLISION);
