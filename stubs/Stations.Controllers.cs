@@ -41,10 +41,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         public event EventHandler<IOSignalChangedEventArgs> IOSignalChanged { add => IOSignals.DefinitionChanged += value; remove => IOSignals.DefinitionChanged -= value; }
         public event EventHandler<IOSignalChangedEventArgs> IOSignalValueChanged { add => IOSignals.ValueChanged += value; remove => IOSignals.ValueChanged -= value; }
 
-        // A connection set by the host; without one, the controller's own (one per controller) is used.
-        public global::RobotStudio.Services.RobApi.RobControllerConnection ControllerConnection { get; set; }
-        public global::RobotStudio.Services.RobApi.RobControllerConnection GetControllerConnection() =>
-            ControllerConnection ?? global::RobotStudio.Services.RobApi.RobControllerConnectionExtensions.GetControllerConnection(this);
+        // GetControllerConnection() is the extension in RobApi.cs (one connection per controller).
 
         internal IEnumerable<RsTask> AllTasks => Tasks.Concat(NonMotionTasks);
     }

@@ -44,7 +44,6 @@ namespace Simulation.Tests
             ctrl.MechanicalUnits.Add(robot);
             VcManager.GetConfigData(ctrl).Signals.Add(new VcConfigurationData.EioSignal { Name = "doGrip", Type = RobIOSignalType.DigitalOutput });
             VcManager.GetConfigData(ctrl).Signals.Add(new VcConfigurationData.EioSignal { Name = "aoSpeed", Type = RobIOSignalType.AnalogOutput });
-            ctrl.ControllerConnection = RobControllerConnectionExtensions.GetControllerConnection(ctrl);
             sensor = new SmartComponent { Name = "Sensor" };
             sensor.IOSignals.Add(new IOSignal("diPart", IOSignalType.DigitalInput));
             station.GraphicComponents.Add(sensor);
