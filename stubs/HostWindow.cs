@@ -378,8 +378,8 @@ namespace ABB.Robotics.RobotStudio
             }
             var target = w is DocumentWindow || w.DockStyle == DockStyle.Fill ? documents : dock;
             bool show = w.Visible && UIEnvironment.Windows.Contains(w);
-            if (show && page.Parent != target) { (page.Parent as TabControl)?.TabPages.Remove(page); target.TabPages.Add(page); }
-            if (!show) (page.Parent as TabControl)?.TabPages.Remove(page);
+            if (show && page.Parent != target) { Detach(page); target.TabPages.Add(page); }
+            if (!show) Detach(page);
             dock.Visible = dock.TabPages.Count > 0;
         }
 
@@ -387,10 +387,19 @@ namespace ABB.Robotics.RobotStudio
         {
             if (!pages.TryGetValue(w, out var page)) return;
             pages.Remove(w);
-            (page.Parent as TabControl)?.TabPages.Remove(page);
+            Detach(page);
             page.Controls.Clear();
             page.Dispose();
             dock.Visible = dock.TabPages.Count > 0;
+        }
+
+        // Takes a page out of its tab control; the selection moves off it first (Mono otherwise paints a stale index).
+        static void Detach(TabPage page)
+        {
+            if (!(page.Parent is TabControl tc)) return;
+            int i = tc.TabPages.IndexOf(page);
+            if (tc.SelectedIndex == i) tc.SelectedIndex = i > 0 ? i - 1 : tc.TabPages.Count > 1 ? 1 : -1;
+            tc.TabPages.Remove(page);
         }
 
         ContextMenuStrip TabMenu()
