@@ -163,6 +163,9 @@ namespace ABB.Robotics.RobotStudio
         {
             idleClock.Restart();
             if (ribbonDirty) BuildRibbon();
+            // Objects taken out of the station leave the selection, as deleted objects do.
+            if (Sel.All.Any(o => o is ProjectObject p && p.ContainingProject != Station.ActiveStation))
+                Sel.Select(Sel.All.Where(o => !(o is ProjectObject p) || p.ContainingProject == Station.ActiveStation).ToArray());
             UIEnvironment.RaiseIdle();
             if (treeDirty) BuildTree();
             if (propsDirty) { propsDirty = false; props.Refresh(); }
