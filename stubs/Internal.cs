@@ -108,7 +108,7 @@ namespace ABBInternal.GUISupport
     {
         private static Bitmap _warning;
 
-        public static Bitmap Warning => _warning ?? (_warning = new Bitmap(SystemIcons.Warning.ToBitmap(), 16, 16));
+        public static Bitmap Warning => _warning ?? (_warning = new Bitmap(16, 16));
     }
 
     // Sorts a list view by the clicked column's text; a second click on the same column reverses the order.
