@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using CM = System.ComponentModel;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;
@@ -35,6 +36,7 @@ namespace ABB.Robotics.RobotStudio
         readonly TabControl documents = new TabControl { Dock = DockStyle.Fill };
         readonly TabControl dock = new TabControl { Dock = DockStyle.Right, Width = 340 };
         readonly ListBox output = new ListBox { Dock = DockStyle.Bottom, Height = 150, HorizontalScrollbar = true, IntegralHeight = false };
+        readonly ListBox graphics = new ListBox { Dock = DockStyle.Bottom, Height = 200, HorizontalScrollbar = true, IntegralHeight = false };
         readonly StatusStrip status = new StatusStrip();
         readonly ToolStripStatusLabel progressText = new ToolStripStatusLabel { Visible = false };
         readonly ToolStripProgressBar progressBar = new ToolStripProgressBar { Style = ProgressBarStyle.Marquee, Visible = false };
@@ -71,13 +73,14 @@ namespace ABB.Robotics.RobotStudio
             toolArea.Controls.Add(toolButtons);
             toolArea.Controls.Add(toolCaption);
             Controls.Add(center);
+            Controls.Add(new Splitter { Dock = DockStyle.Right });
             Controls.Add(dock);
             Controls.Add(toolArea);
             Controls.Add(browser);
             Controls.Add(ribbon);
             Controls.Add(status);
             Controls.Add(BuildMenu());
-            documents.TabPages.Add(new TabPage("View") { Controls = { new GraphicControl { Dock = DockStyle.Fill, BackColor = Color.White } } });
+            documents.TabPages.Add(new TabPage("View") { Controls = { new GraphicControl { Dock = DockStyle.Fill, BackColor = Color.White }, graphics } });
             documents.ContextMenuStrip = dock.ContextMenuStrip = TabMenu();
 
             // Ribbon: rebuilt on idle after a control is registered or a group changes.
@@ -97,6 +100,7 @@ namespace ABB.Robotics.RobotStudio
                 else treeDirty = true;
             };
             Project.ActiveProjectChanged += (s, e) => Ui(() => { Select(null); treeDirty = true; UpdateTitle(); });
+            foreach (var t in new[] { typeof(DynamicProperty), typeof(IOSignal) }) CM.TypeDescriptor.AddProvider(new ValueAsText(t), t);
 
             // Tool area.
             ToolControlManager.ToolShown += (s, e) => Ui(() => ShowTool((ToolControlBase)s));
@@ -166,6 +170,34 @@ namespace ABB.Robotics.RobotStudio
             UIEnvironment.RaiseIdle();
             if (treeDirty) BuildTree();
             if (propsDirty) { propsDirty = false; props.Refresh(); }
+            ListGraphics();
+        }
+
+        // The station's temporary graphics, listed under the view (the stand-in does not render them).
+        string graphicsShown;
+        void ListGraphics()
+        {
+            var all = Station.ActiveStation?.TemporaryGraphics.ToList() ?? new List<TemporaryGraphic>();
+            var key = all.Count + ":" + string.Join(",", all.Select(g => g.Points.Count + "/" + g.Breaks.Count + "/" + g.Text));
+            if (key == graphicsShown) return;
+            graphicsShown = key;
+            string P(ABB.Robotics.Math.Vector3 v) => FormattableString.Invariant($"({v.x * 1000:0.#}, {v.y * 1000:0.#}, {v.z * 1000:0.#}) mm");
+            string C(Color c) => c.IsNamedColor ? c.Name : "#" + (c.ToArgb() & 0xFFFFFF).ToString("X6");
+            var lines = new List<string> { $"Temporary graphics: {all.Count}" };
+            foreach (var g in all)
+            {
+                lines.Add(g.Kind == TemporaryGraphicKind.Trace ? $"Trace: {g.Points.Count} points, {g.Breaks.Count + 1} piece(s)"
+                    : g.Kind == TemporaryGraphicKind.Text ? $"Text \"{g.Text}\" at {P(g.Points[0])}, {C(g.Color)} on {C(g.BackColor)}"
+                    : $"{g.Kind}: {string.Join(" ", g.Points.Select(P))}, {C(g.Color)}");
+                if (g.Kind != TemporaryGraphicKind.Trace) continue;
+                for (int i = 0; i < g.Points.Count && i < 500; i++)
+                    lines.Add(i == 0 ? $"    start {P(g.Points[i])}" : $"    {(g.Breaks.Contains(i) ? "break, " : "")}{P(g.Points[i])} {C(g.Colors[i])}");
+                if (g.Points.Count > 500) lines.Add($"    ... {g.Points.Count - 500} more");
+            }
+            graphics.BeginUpdate();
+            graphics.Items.Clear();
+            graphics.Items.AddRange(lines.ToArray());
+            graphics.EndUpdate();
         }
 
         void Ui(Action a)
@@ -249,6 +281,7 @@ namespace ABB.Robotics.RobotStudio
             {
                 tb.Enabled = b.Enabled;
                 tb.Checked = b.Checked;
+                if (b.Checked && !b.Enabled) tb.Text = "\u2713 " + tb.Text;   // Mono draws no check on a disabled button
                 if (!string.IsNullOrEmpty(b.ToolTip)) tb.ToolTipText = b.ToolTip;
             }
             else if (c is CommandBarPopup p) item.Enabled = p.Enabled != CommandBarPopupEnableMode.Never;
@@ -396,6 +429,9 @@ namespace ABB.Robotics.RobotStudio
         ContextMenuStrip TabMenu()
         {
             var menu = new ContextMenuStrip();
+            // Only on a tab header: a right-click inside a window reaches the tab control too.
+            menu.Opening += (s, e) => e.Cancel = !(menu.SourceControl is TabControl t &&
+                Enumerable.Range(0, t.TabCount).Any(i => t.GetTabRect(i).Contains(t.PointToClient(Cursor.Position))));
             menu.Items.Add("Close", null, (s, e) =>
             {
                 var tc = (menu.SourceControl as TabControl) ?? menu.SourceControl?.Parent as TabControl;
@@ -508,6 +544,42 @@ namespace ABB.Robotics.RobotStudio
                     Run(() => Options.SetValue(section, key, old == null ? text : old.GetType().IsEnum ? Enum.Parse(old.GetType(), text)
                         : Convert.ChangeType(text, old.GetType(), CultureInfo.InvariantCulture)));
                 }
+            }
+        }
+    }
+
+    // Lets the property grid edit an object-typed Value (smart component properties, IO signals) as text,
+    // converted to the type of the value it replaces.
+    class ValueAsText : CM.TypeDescriptionProvider
+    {
+        public ValueAsText(Type t) : base(CM.TypeDescriptor.GetProvider(t)) { }
+        public override CM.ICustomTypeDescriptor GetTypeDescriptor(Type t, object instance) => new Descriptor(base.GetTypeDescriptor(t, instance));
+
+        class Descriptor : CM.CustomTypeDescriptor
+        {
+            public Descriptor(CM.ICustomTypeDescriptor parent) : base(parent) { }
+            public override CM.PropertyDescriptorCollection GetProperties() => Wrap(base.GetProperties());
+            public override CM.PropertyDescriptorCollection GetProperties(Attribute[] a) => Wrap(base.GetProperties(a));
+            static CM.PropertyDescriptorCollection Wrap(CM.PropertyDescriptorCollection all) =>
+                new CM.PropertyDescriptorCollection(all.Cast<CM.PropertyDescriptor>()
+                    .Select(p => p.Name == "Value" && p.PropertyType == typeof(object) ? new Text(p) : p).ToArray());
+        }
+
+        class Text : CM.PropertyDescriptor
+        {
+            readonly CM.PropertyDescriptor p;
+            public Text(CM.PropertyDescriptor p) : base(p) { this.p = p; }
+            public override Type ComponentType => p.ComponentType;
+            public override Type PropertyType => typeof(string);
+            public override bool IsReadOnly => p.IsReadOnly;
+            public override bool CanResetValue(object c) => false;
+            public override void ResetValue(object c) { }
+            public override bool ShouldSerializeValue(object c) => false;
+            public override object GetValue(object c) => Convert.ToString(p.GetValue(c), CultureInfo.InvariantCulture);
+            public override void SetValue(object c, object v)
+            {
+                var type = (c as DynamicProperty)?.ValueType ?? p.GetValue(c)?.GetType() ?? typeof(string);
+                p.SetValue(c, type == typeof(object) ? v : Convert.ChangeType(v, type, CultureInfo.InvariantCulture));
             }
         }
     }
