@@ -80,6 +80,7 @@ namespace ABB.Robotics.RobotStudio.Stations
             static T Named<T>(T o, XElement e) where T : ProjectObject
             {
                 if (e.Attribute("name") != null) o.Name = S(e, "name");
+                if (e.Attribute("id") != null) o.UniqueId = S(e, "id");   // kept, so references by unique id survive a save
                 foreach (var a in e.Elements("Attribute")) o.Attributes.Add(S(a, "key"), S(a, "value"));
                 return o;
             }
@@ -349,7 +350,7 @@ namespace ABB.Robotics.RobotStudio.Stations
                 value == null ? null : new XAttribute(name, value is double d ? F(d) : value is bool b ? (b ? "true" : "false") : Convert.ToString(value, Inv));
 
             static XElement El(string name, ProjectObject o, params object[] content) =>
-                new XElement(name, A("name", o.Name), content, o.Attributes.Select(kv => new XElement("Attribute", A("key", kv.Key), A("value", kv.Value))));
+                new XElement(name, A("name", o.Name), A("id", o.UniqueId), content, o.Attributes.Select(kv => new XElement("Attribute", A("key", kv.Key), A("value", kv.Value))));
 
             public XElement Station() => El("Station", st,
                 st.Documents.Select(d => new XElement("Document", A("name", d.Name), A("comment", d.Comment), A("flags", d.Flags), A("visible", d.UIVisible),
