@@ -23,7 +23,7 @@ namespace Simulation.Tests
             cnv = new Conveyor { Name = "Conveyor", Transform = new Matrix4(new Vector3(1, 0, 0)) };
             cnv.ConveyorParameterization.BeltRange = 2;
             st.GraphicComponents.Add(cnv);
-            ctrl = new RsIrc5Controller { Name = "IRC5", SystemState = SystemState.MotorsOff };
+            ctrl = new RsIrc5Controller { Name = "Controller", SystemState = SystemState.MotorsOff };
             ctrl.Tasks.Add(new RsTask { Name = "T_ROB1" });
             unit = new RsMechanicalUnit { Name = "CNV1", MechanicalUnitType = MechanicalUnitType.Conveyor, TaskName = "T_ROB1" };
             ctrl.MechanicalUnits.Add(unit);
@@ -66,7 +66,7 @@ namespace Simulation.Tests
             var conveyors = Find<ComboBox>(tool, "comboConveyors");
             Assert.Same(cnv, conveyors.SelectedItem);
             var combo = Find<ComboBox>(tool, "comboMechUnit");
-            Assert.Equal("CNV1 (IRC5)", combo.GetItemText(combo.SelectedItem));
+            Assert.Equal("CNV1 (Controller)", combo.GetItemText(combo.SelectedItem));
             var panel = Find<ConnectionPointControl>(tool);
             Assert.True(panel.Enabled && tool.ApplyButtonEnabled);
             Assert.Equal(0, panel.ConnectionPoint);   // base frame at the origin lies before the belt start: clamped
@@ -92,7 +92,7 @@ namespace Simulation.Tests
             Assert.True(unit.GetGlobalBaseFrameMatrix().Translation.AlmostEquals(new Vector3(1.5, 0, 0), 1e-9));
             var texts = Logger.Messages.Skip(logged).Select(m => m.Text).ToList();
             Assert.Contains(string.Format(SimulationResource.WORKOBJECT_CREATED_MESSAGE, "wobj_cnv1", "CNV1"), texts);
-            Assert.Contains("Controller restarted: IRC5", texts);
+            Assert.Contains("Controller restarted: Controller", texts);
             Assert.False(Host.Button("CreateConveyorConnection").Enabled);
 
             // The lists follow conveyors and units added, renamed and removed while the tool is open.
@@ -105,7 +105,7 @@ namespace Simulation.Tests
             ctrl.MechanicalUnits.Add(unit2);
             Assert.Contains(unit2, combo.Items.Cast<object>());
             unit2.Name = "CNV3";
-            Assert.Equal("CNV3 (IRC5)", combo.GetItemText(unit2));
+            Assert.Equal("CNV3 (Controller)", combo.GetItemText(unit2));
             ctrl.MechanicalUnits.Remove(unit2);
             Assert.DoesNotContain(unit2, combo.Items.Cast<object>());
             ToolControlManager.CloseActiveTool();
@@ -128,7 +128,7 @@ namespace Simulation.Tests
             Host.Click("ModifyConveyorConnection");
             var tool = ShowActiveTool();
             Assert.Equal("Conn", Find<TextBox>(tool, "textBoxConnection").Text);
-            Assert.Equal("CNV1 (IRC5)", Find<ComboBox>(tool, "comboMechUnit").Text);
+            Assert.Equal("CNV1 (Controller)", Find<ComboBox>(tool, "comboMechUnit").Text);
             Assert.False(tool.ApplyButtonEnabled);   // nothing differs
 
             // A changed value is written to the connection and the controller.

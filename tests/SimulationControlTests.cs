@@ -72,7 +72,7 @@ namespace Simulation.Tests
             Assert.False(Host.Button("SimulationPlay").Enabled);
             Assert.Equal(SimulationResource.DISABLED_NO_CONTROLLER, Btn("SimulationPlay").ToolTip);
 
-            var ctrl = new RsIrc5Controller { Name = "IRC5" };
+            var ctrl = new RsIrc5Controller { Name = "Controller" };
             var task = new RsTask { Name = "T_ROB1" };
             ctrl.Tasks.Add(task);
             st.Irc5Controllers.Add(ctrl);
@@ -82,13 +82,13 @@ namespace Simulation.Tests
 
             void Reason(string text) { Assert.False(Host.Button("SimulationPlay").Enabled); Assert.Equal(text, Btn("SimulationPlay").ToolTip); }
             ctrl.ExecutionState = ExecState.Running;
-            Reason(string.Format(SimulationResource.DISABLED_EXECUTING, "IRC5"));
+            Reason(string.Format(SimulationResource.DISABLED_EXECUTING, "Controller"));
             ctrl.ExecutionState = ExecState.Stopped;
             ctrl.SystemState = SystemState.NotStarted;
-            Reason(string.Format(SimulationResource.DISABLED_NOT_STARTED, "IRC5"));
+            Reason(string.Format(SimulationResource.DISABLED_NOT_STARTED, "Controller"));
             ctrl.SystemState = SystemState.AutoMode;
             ctrl.IsSysFail = true;
-            Reason(string.Format(SimulationResource.DISABLED_SYSFAIL, "IRC5"));
+            Reason(string.Format(SimulationResource.DISABLED_SYSFAIL, "Controller"));
             ctrl.IsSysFail = false;
             cfg.ControllerConfigurations[ctrl].TaskConfigurations[task].Active = false;
             Reason(SimulationResource.DISABLED_NO_ENTRYPOINT);

@@ -18,7 +18,7 @@ namespace Simulation.Tests
             var station = new Station { Name = "Station" };
             var config = new SimulationConfiguration { Name = "Configuration" };
             station.SimulationConfigurations.Add(config);
-            var ctrl = new RsIrc5Controller { Name = "IRB_1" };
+            var ctrl = new RsIrc5Controller { Name = "Robot_1" };
             var task = new RsTask { Name = "T_ROB1" };
             ctrl.Tasks.Add(task);
             foreach (var (name, n, local) in procs)
@@ -133,7 +133,7 @@ namespace Simulation.Tests
 
                 // Edit opens the controller's user interface at the procedure.
                 typeof(LinkLabel).GetMethod("OnLinkClicked", NonPublic).Invoke(edit, new object[] { new LinkLabelLinkClickedEventArgs(null) });
-                Assert.Equal("IRB_1/RAPID/T_ROB1/Module1/Path_10", ControllerManager.LastUrl);
+                Assert.Equal("Robot_1/RAPID/T_ROB1/Module1/Path_10", ControllerManager.LastUrl);
 
                 // A path procedure the controller does not offer cannot be edited.
                 combo.SelectedIndex = 2;

@@ -32,13 +32,13 @@ namespace Simulation.Tests
             station = new Station { Name = "Station" };
             var config = new SimulationConfiguration { Name = "Configuration" };
             station.SimulationConfigurations.Add(config);
-            ctrl = new RsIrc5Controller { Name = "IRC5" };
+            ctrl = new RsIrc5Controller { Name = "Controller" };
             station.Irc5Controllers.Add(ctrl);
             var task = new RsTask { Name = "T_ROB1" };
             ctrl.Tasks.Add(task);
             task.Targets.Add(new RsTarget { Name = "Target_10" });
             task.Targets.Add(new RsTarget { Name = "Target_20" });
-            var mechanism = new Mechanism { Name = "IRB", MechanismType = MechanismType.SerialRobot };
+            var mechanism = new Mechanism { Name = "Robot", MechanismType = MechanismType.SerialRobot };
             station.GraphicComponents.Add(mechanism);
             robot = new RsMechanicalUnit { Name = "ROB_1", MechanicalUnitType = MechanicalUnitType.Robot, Mechanism = mechanism, TaskName = "T_ROB1" };
             ctrl.MechanicalUnits.Add(robot);
@@ -115,7 +115,7 @@ namespace Simulation.Tests
             Project.UndoContext.Undo();
             Assert.Null(item.StopTriggerName);
             item.StopTriggerName = "diPart";
-            Assert.Equal(new[] { "IRC5/doGrip = 1", "Sensor/diPart = 1" }, new[] { item.StartTriggerText, item.StopTriggerText });
+            Assert.Equal(new[] { "Controller/doGrip = 1", "Sensor/diPart = 1" }, new[] { item.StartTriggerText, item.StopTriggerText });
 
             Host.Click("SimulationPlay");
             Steps(2);
@@ -149,7 +149,7 @@ namespace Simulation.Tests
             item.StopTriggerType = (int)StopwatchTriggerType.Target;
             item.StopTriggerSource = robot;
             item.StopTriggerName = "Target_20";
-            Assert.Equal("IRC5/T_ROB1/Target_10", item.StartTriggerText);
+            Assert.Equal("Controller/T_ROB1/Target_10", item.StartTriggerText);
 
             Host.Click("SimulationPlay");
             Steps(1);

@@ -25,7 +25,7 @@ namespace Simulation.Tests
             var st = new Station { Name = "Traced" };
             var cfg = new SimulationConfiguration { Name = "Cfg" };
             st.SimulationConfigurations.Add(cfg);
-            var robot = new Mechanism { Name = "IRB", MechanismType = MechanismType.SerialRobot };
+            var robot = new Mechanism { Name = "Robot", MechanismType = MechanismType.SerialRobot };
             st.GraphicComponents.Add(robot);
             var ctrl = new RsIrc5Controller { Name = "Ctrl" };
             st.Irc5Controllers.Add(ctrl);
