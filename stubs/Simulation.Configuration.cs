@@ -1,4 +1,5 @@
 // Stand-in for the host application: simulation configurations, per-controller and per-task settings, stopwatches.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,7 +13,7 @@ namespace ABB.Robotics.RobotStudio.Stations
 
         public SimulationConfiguration()
         {
-            ControllerConfigurations = new ControllerConfigurationCollection(this);
+            ControllerConfigurations = new SettingsByKey<RsIrc5Controller, ControllerSimulationConfiguration>(this, c => new ControllerSimulationConfiguration(c));
             SimulatedObjects = new SimulatedObjectCollection(this);
             Stopwatches = new ProjectObjectCollection<SimulationStopwatch>(this);
             EventTable = new EventTable { Parent = this };
@@ -20,7 +21,7 @@ namespace ABB.Robotics.RobotStudio.Stations
 
         public VirtualTimeMode VirtualTimeMode { get => _timeMode; set => Set(ref _timeMode, value); }
         public string InitialState { get => _initialState; set => Set(ref _initialState, value); }
-        public ControllerConfigurationCollection ControllerConfigurations { get; }
+        public SettingsByKey<RsIrc5Controller, ControllerSimulationConfiguration> ControllerConfigurations { get; }
         public SimulatedObjectCollection SimulatedObjects { get; }
         public ProjectObjectCollection<SimulationStopwatch> Stopwatches { get; }
         public EventTable EventTable { get; }
@@ -68,24 +69,28 @@ namespace ABB.Robotics.RobotStudio.Stations
         }
     }
 
-    // Settings per controller; an entry is created with defaults on first access.
-    public class ControllerConfigurationCollection : IEnumerable<ControllerSimulationConfiguration>
+    // Settings per controller or per task; an entry is created with defaults on first access.
+    public class SettingsByKey<TKey, TItem> : IEnumerable<TItem> where TItem : ProjectObject
     {
-        readonly SimulationConfiguration _owner;
-        readonly Dictionary<RsIrc5Controller, ControllerSimulationConfiguration> _items = new Dictionary<RsIrc5Controller, ControllerSimulationConfiguration>();
-        public ControllerConfigurationCollection(SimulationConfiguration owner) { _owner = owner; }
+        readonly ProjectObject _owner;
+        readonly Func<TKey, TItem> _create;
+        readonly Dictionary<TKey, TItem> _items = new Dictionary<TKey, TItem>();
+        public SettingsByKey(ProjectObject owner, Func<TKey, TItem> create) { _owner = owner; _create = create; }
 
-        public ControllerSimulationConfiguration this[RsIrc5Controller controller]
+        public TItem this[TKey key]
         {
             get
             {
-                if (!_items.TryGetValue(controller, out var cfg))
-                    _items[controller] = cfg = new ControllerSimulationConfiguration(controller) { Parent = _owner };
+                if (!_items.TryGetValue(key, out var cfg))
+                {
+                    _items[key] = cfg = _create(key);
+                    cfg.Parent = _owner;
+                }
                 return cfg;
             }
         }
 
-        public IEnumerator<ControllerSimulationConfiguration> GetEnumerator() => _items.Values.GetEnumerator();
+        public IEnumerator<TItem> GetEnumerator() => _items.Values.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
@@ -97,7 +102,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         public ControllerSimulationConfiguration(RsIrc5Controller controller)
         {
             Controller = controller;
-            TaskConfigurations = new TaskConfigurationCollection(this);
+            TaskConfigurations = new SettingsByKey<RsTask, TaskSimulationConfiguration>(this, t => new TaskSimulationConfiguration(t));
         }
 
         public RsIrc5Controller Controller { get; }
@@ -105,28 +110,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         public bool AutoStartProgram { get => _autoStart; set => Set(ref _autoStart, value); }
         public bool AutoStopSimulation { get => _autoStop; set => Set(ref _autoStop, value); }
         public RapidExecutionMode RunMode { get => _runMode; set => Set(ref _runMode, value); }
-        public TaskConfigurationCollection TaskConfigurations { get; }
-    }
-
-    // Settings per task; an entry is created with defaults on first access.
-    public class TaskConfigurationCollection : IEnumerable<TaskSimulationConfiguration>
-    {
-        readonly ControllerSimulationConfiguration _owner;
-        readonly Dictionary<RsTask, TaskSimulationConfiguration> _items = new Dictionary<RsTask, TaskSimulationConfiguration>();
-        public TaskConfigurationCollection(ControllerSimulationConfiguration owner) { _owner = owner; }
-
-        public TaskSimulationConfiguration this[RsTask task]
-        {
-            get
-            {
-                if (!_items.TryGetValue(task, out var cfg))
-                    _items[task] = cfg = new TaskSimulationConfiguration(task) { Parent = _owner };
-                return cfg;
-            }
-        }
-
-        public IEnumerator<TaskSimulationConfiguration> GetEnumerator() => _items.Values.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public SettingsByKey<RsTask, TaskSimulationConfiguration> TaskConfigurations { get; }
     }
 
     public class TaskSimulationConfiguration : ProjectObject
