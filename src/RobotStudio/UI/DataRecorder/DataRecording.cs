@@ -1,6 +1,7 @@
 // Opens the signal analyzer window on a data recorder sink's recordings.
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
+using System;
 using System.Linq;
 
 namespace RobotStudio.UI.DataRecorder
@@ -28,6 +29,26 @@ namespace RobotStudio.UI.DataRecorder
 			}
 			window.Visible = true;
 			DocumentWindow.ActiveDocumentWindow = window;
+		}
+
+		/// <summary>
+		/// Calls refill whenever the sink's sessions change, and when a run stops (values recorded
+		/// after a session was added are shown then), until the window closes.
+		/// </summary>
+		internal static void FollowSessions(Window window, DataRecorderDBSink sink, Action refill)
+		{
+			void Changed(object sender, EventArgs e) => refill();
+			sink.SessionAdded += Changed;
+			sink.SessionRemoved += Changed;
+			sink.SessionNameChanged += Changed;
+			Simulator.StateChanged += Changed;
+			window.Closed += (s, e) =>
+			{
+				sink.SessionAdded -= Changed;
+				sink.SessionRemoved -= Changed;
+				sink.SessionNameChanged -= Changed;
+				Simulator.StateChanged -= Changed;
+			};
 		}
 	}
 }

@@ -21,12 +21,7 @@ namespace RobotStudio.UI.DataRecorder
 			Sink = sink;
 			Session = session;
 			_list = (ListView)Control;
-			Sink.SessionAdded += Sink_SessionsChanged;
-			Sink.SessionRemoved += Sink_SessionsChanged;
-			Sink.SessionNameChanged += Sink_SessionsChanged;
-			// Values recorded after a session was added are shown once the run stops.
-			Simulator.StateChanged += Sink_SessionsChanged;
-			Closed += SignalAnalyzerWindow_Closed;
+			DataRecording.FollowSessions(this, Sink, Fill);
 			Fill();
 		}
 
@@ -68,19 +63,6 @@ namespace RobotStudio.UI.DataRecorder
 				}
 			}
 			_list.EndUpdate();
-		}
-
-		private void Sink_SessionsChanged(object sender, EventArgs e)
-		{
-			Fill();
-		}
-
-		private void SignalAnalyzerWindow_Closed(object sender, EventArgs e)
-		{
-			Sink.SessionAdded -= Sink_SessionsChanged;
-			Sink.SessionRemoved -= Sink_SessionsChanged;
-			Sink.SessionNameChanged -= Sink_SessionsChanged;
-			Simulator.StateChanged -= Sink_SessionsChanged;
 		}
 	}
 }

@@ -34,12 +34,7 @@ namespace RobotStudio.UI.DataRecorder
 			Control = _list;
 			Caption = "Recordings";
 
-			_sink.SessionAdded += Sink_SessionsChanged;
-			_sink.SessionRemoved += Sink_SessionsChanged;
-			_sink.SessionNameChanged += Sink_SessionsChanged;
-			// Values recorded after a session was added are shown once the run stops.
-			Simulator.StateChanged += Sink_SessionsChanged;
-			Closed += SignalRecordingsWindow_Closed;
+			DataRecording.FollowSessions(this, _sink, Fill);
 			Fill();
 		}
 
@@ -63,19 +58,6 @@ namespace RobotStudio.UI.DataRecorder
 		{
 			if (_list.SelectedItems.Count > 0)
 				DataRecording.LaunchSignalAnalyzer(_sink, (DataRecorderSession)_list.SelectedItems[0].Tag);
-		}
-
-		private void Sink_SessionsChanged(object sender, EventArgs e)
-		{
-			Fill();
-		}
-
-		private void SignalRecordingsWindow_Closed(object sender, EventArgs e)
-		{
-			_sink.SessionAdded -= Sink_SessionsChanged;
-			_sink.SessionRemoved -= Sink_SessionsChanged;
-			_sink.SessionNameChanged -= Sink_SessionsChanged;
-			Simulator.StateChanged -= Sink_SessionsChanged;
 		}
 	}
 }
