@@ -70,7 +70,7 @@ namespace RobotStudio.UI.Simulation {
             var state = Simulator.State;
             // Start and Stop are only usable during a running or paused simulation and show the
             // opposite of the current Stop flag.
-            if (state == SimulationState.Running || state == SimulationState.Paused) {
+            if (state == SimulationState.Running || state == SimulationState.Resumed) {
                 buttonStart.Enabled = _cnv.Stop;
                 buttonStop.Enabled = !_cnv.Stop;
             } else {

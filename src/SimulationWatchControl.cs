@@ -79,7 +79,7 @@ namespace RobotStudio.UI.Simulation
         {
             // Highlights and break paths are cleared on every state change except a pause, so they
             // remain visible while paused.
-            if (Simulator.State != SimulationState.Paused)
+            if (Simulator.State != SimulationState.Resumed)
             {
                 foreach (ListViewItem item in this.listView1.Items)
                 {

@@ -100,6 +100,11 @@ namespace Simulation.Tests
             stop.PerformClick();
             Simulator.AdvanceStep();
             Assert.True(cnv.Stop && co.Position == 0 && start.Enabled);
+            Host.Click("SimulationStep");
+            Assert.True(cnv.Stop && start.Enabled);
+            Host.Click("SimulationPlay");
+            Simulator.AdvanceStep();
+            Assert.True(cnv.Stop && co.Position == 0);
             start.PerformClick();
             Simulator.AdvanceStep();
             Assert.Equal(0.02, co.Position, 6);

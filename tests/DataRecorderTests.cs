@@ -58,6 +58,9 @@ namespace Simulation.Tests
             Assert.False(list.Enabled);
             Assert.False(Host.Button("DataRecorderEnabled").Enabled);
             Simulator.AdvanceStep();
+            Host.Click("SimulationStep");
+            Assert.False(list.Enabled);
+            Host.Click("SimulationPlay");
             station.Irc5Controllers[0].IOSignals["Speed"].Value = 2.5;
             Simulator.AdvanceStep();
             Host.Click("SimulationStop");

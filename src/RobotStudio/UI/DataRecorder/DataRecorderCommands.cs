@@ -96,7 +96,7 @@ namespace RobotStudio.UI.DataRecorder
 							sw = new SignalSetupWindow(sink.DataRecorder, false);
 							sw.Tag = sink;
 							// Running and Paused both count as an active simulation.
-							sw.UpdateStatus(Simulator.State == SimulationState.Running || Simulator.State == SimulationState.Paused);
+							sw.UpdateStatus(Simulator.State == SimulationState.Running || Simulator.State == SimulationState.Resumed);
 							// add as a document window for now
 							UIEnvironment.Windows.Add(sw);
 						}
@@ -137,7 +137,7 @@ namespace RobotStudio.UI.DataRecorder
 				SignalSetupWindow sw = UIEnvironment.Windows.FindWindows<SignalSetupWindow>().Where(w => w.Tag == sink).FirstOrDefault() as SignalSetupWindow;
 				if (sw != null)
 				{
-					sw.UpdateStatus(Simulator.State == SimulationState.Running || Simulator.State == SimulationState.Paused);
+					sw.UpdateStatus(Simulator.State == SimulationState.Running || Simulator.State == SimulationState.Resumed);
 				}
 			}
 		}
