@@ -97,6 +97,20 @@ namespace Simulation.Tests
             Steps(3);
             Host.Click("SimulationStop");
             AssertTimes(1, 0.04);
+
+            // A stopwatch started by a signal is stopped by the simulation's stop.
+            vm = new VmStopwatch();
+            item = vm.Items.Single();
+            item.StartTriggerType = (int)StopwatchTriggerType.Signal - 1;
+            item.StartTriggerSource = sensor;
+            item.StartTriggerName = "diPart";
+            Assert.Equal(SimulationResource.SimulationStop, item.StopTriggerText);
+            Host.Click("SimulationPlay");
+            Steps(2);
+            sensor.IOSignals["diPart"].Value = 1;
+            Steps(3);
+            Host.Click("SimulationStop");
+            AssertTimes(1, 0.06);
         }
 
         [Fact]

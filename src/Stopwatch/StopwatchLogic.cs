@@ -177,7 +177,7 @@ namespace RobotStudio.UI.Simulation.Stopwatch
             {
                 // Value-type stopwatches are stopped with the simulator's final time converted to
                 // seconds.
-                if (swItem.SimulationStopwatch.StartTrigger.TriggerType == StopwatchTriggerType.Value)
+                if (swItem.SimulationStopwatch.StopTrigger.TriggerType == StopwatchTriggerType.Value)
                     swItem.Stop(Simulator.CurrentTime * 0.001); //in seconds
             }  
 
