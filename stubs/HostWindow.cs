@@ -99,7 +99,7 @@ namespace ABB.Robotics.RobotStudio
                 if (e.ChangeType == ProjectObjectChangeType.UpdateState) propsDirty |= e.ChangedObject == props.SelectedObject;
                 else treeDirty = true;
             };
-            Project.ActiveProjectChanged += (s, e) => Ui(() => { Select(null); treeDirty = true; UpdateTitle(); });
+            Project.ActiveProjectChanged += (s, e) => Ui(() => { ToolControlManager.CloseActiveTool(); Select(null); treeDirty = true; UpdateTitle(); });
             foreach (var t in new[] { typeof(DynamicProperty), typeof(IOSignal) }) CM.TypeDescriptor.AddProvider(new ValueAsText(t), t);
 
             // Tool area.
