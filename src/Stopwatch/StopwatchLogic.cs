@@ -198,6 +198,7 @@ namespace RobotStudio.UI.Simulation.Stopwatch
             {
                 var ctrl = c.Key as RsIrc5Controller;
                 var conn = ctrl.GetControllerConnection();
+                await conn.InfoStream.GetInfoStreamHelper().SubscribeMocSignals(nameof(StopwatchLogic), null); //removes all subscriptions
             }
 
             //remove virtual signal changed event handlers
