@@ -181,11 +181,11 @@ namespace RobotStudio.UI.Simulation {
 
         /// <summary>
         /// Loads settings lazily and caches them per robot. A missing or unreadable attribute falls
-        /// back to defaults. With no active station, a fresh object is returned and nothing is
-        /// cached.
+        /// back to defaults. With no active station or no robot, a fresh object is returned and
+        /// nothing is cached.
         /// </summary>
         internal static TcpTraceData GetData(Mechanism robot) {
-            if (Station.ActiveStation == null) {
+            if (Station.ActiveStation == null || robot == null) {
                 // The station has been closed
                 return new TcpTraceData();
             }

@@ -35,7 +35,7 @@ namespace RobotStudio.UI.Simulation {
         }
 
         protected override void OnStart() {
-            // Values recorded in an earlier run are kept; only missing ones come from the task.
+            // OnStop forgets the last run's values, so each run starts from the task's.
             if (_curWobj == null) {
                 _curWobj = _mech.Task?.ActiveWorkObject;
             }
@@ -48,6 +48,8 @@ namespace RobotStudio.UI.Simulation {
         }
 
         protected override void OnStop(double duration) {
+            _curWobj = null;
+            _curTool = null;
             base.OnStop(duration);
         }
 

@@ -115,8 +115,9 @@ namespace RobotStudio.UI.Simulation
             groupBoxTrace.Enabled = checkBoxEnable.Checked;
 
             // Tracing on or off is stored on the mechanism itself and does not call SetDirty,
-            // unlike the other settings.
-            SelectedRobot.TraceTCP = checkBoxEnable.Checked;
+            // unlike the other settings. With no robot in the station there is none to store it on.
+            if (SelectedRobot != null)
+                SelectedRobot.TraceTCP = checkBoxEnable.Checked;
         }
 
         private void checkBoxClearTrace_CheckedChanged(object sender, EventArgs e)
@@ -234,10 +235,13 @@ namespace RobotStudio.UI.Simulation
             radioButtonColorScale.Enabled = false;
             radioButtonSecondaryColor.Enabled = false;
 
-            // With no signal chosen, nothing more is set up and comboBoxCondition keeps its
-            // previous items.
+            // With no signal chosen, only an earlier signal error is cleared; nothing more is set
+            // up and comboBoxCondition keeps its previous items.
             if (string.IsNullOrEmpty(SelectedData.SignalID))
+            {
+                errorProvider1.SetError(textBoxSignal, null);
                 return;
+            }
 
             DataRecorderSignal signal = Simulator.DataRecorder.FindSignal(SelectedData.SignalID);
             // The stored ID can name a signal the recorder no longer has. Show an error on the

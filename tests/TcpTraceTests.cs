@@ -156,6 +156,17 @@ namespace Simulation.Tests
             Services.ColorAnswer = null;
         }
 
+        [Fact]
+        public void WithNoSerialRobotTheToolListsNoneAndItsChecksStillWork()
+        {
+            Host.Open();
+            var tool = OpenTool();
+            Assert.Empty(Ctl<ComboBox>(tool, "comboBoxRobots").Items);
+            Ctl<CheckBox>(tool, "checkBoxEnable").Checked = true;
+            Ctl<CheckBox>(tool, "checkBoxFollowWobj").Checked = true;
+            Assert.True(Ctl<GroupBox>(tool, "groupBoxTrace").Enabled);
+        }
+
         static RsWorkObject wobj(Station st) => (RsWorkObject)st.Irc5Controllers[0].Tasks[0].DataDeclarations["wobj1"];
         static Vector3 Round(Vector3 v) => new Vector3(Math.Round(v.x, 6) + 0.0, Math.Round(v.y, 6) + 0.0, Math.Round(v.z, 6) + 0.0);
 
