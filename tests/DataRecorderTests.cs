@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -108,6 +109,11 @@ namespace Simulation.Tests
         public void SavingStoresTheRecordingThatOpeningBringsBack()
         {
             var station = RecordRun();
+            // A save that cannot read the store is logged, and the next save still writes it.
+            int logged = Logger.Messages.Count;
+            using (File.Open(Sink.FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                station.RaiseSaving();
+            Assert.Contains(Logger.Messages.Skip(logged), m => m.Text.StartsWith("IOException"));
             station.RaiseSaving();
             var doc = station.Documents.Single(d => d.Name == DocName);
             Assert.False(doc.UIVisible);

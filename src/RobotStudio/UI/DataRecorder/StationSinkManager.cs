@@ -118,7 +118,6 @@ namespace RobotStudio.UI.DataRecorder
 			DateTime lastWrite = new FileInfo(_currentSink.FileName).LastWriteTime;
 			if (lastWrite == _lastSaveTimestamp)
 				return;
-			_lastSaveTimestamp = lastWrite;
 
 			try
 			{
@@ -145,9 +144,11 @@ namespace RobotStudio.UI.DataRecorder
 					doc.Comment = DataRecorderDBSink.Version;
 					_stn.Documents.Add(doc);
 				}
+				_lastSaveTimestamp = lastWrite;
 			}
-			catch
+			catch (Exception ex)
 			{
+				ApplicationLogger.LogException(ex, true);
 			}
 		}
 
