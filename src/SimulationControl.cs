@@ -171,9 +171,9 @@ namespace RobotStudio.UI.Simulation
           return false;
         }
 
-        // Single stepping needs a fixed time slice, so free-run mode disables Step and reports the
-        // reason.
-        if (Simulator.ActiveConfiguration.VirtualTimeMode != VirtualTimeMode.TimeSlice)
+        // Single stepping a paused run needs a fixed time slice, so free-run mode disables Step
+        // then and reports the reason; a running simulation can always be paused.
+        if (Simulator.State == SimulationState.Resumed && Simulator.ActiveConfiguration.VirtualTimeMode != VirtualTimeMode.TimeSlice)
         {
           disabledReason = SimulationResource.FreeRunError;
           return false;

@@ -179,8 +179,8 @@ namespace RobotStudio.UI.Simulation
       switch (Simulator.State)
       {
         case SimulationState.NoSimulationConfiguration:
-          // The cache is refilled only when leaving Stopped for NoSimulationConfiguration,
-          // capturing joint values as the new baseline.
+          // Leaving Stopped for NoSimulationConfiguration also refills the cache, capturing joint
+          // values as the new baseline.
           if (m_State == SimulationState.Stopped)
           {
             // a simulation was run and a new simulation configuration was added
@@ -197,6 +197,12 @@ namespace RobotStudio.UI.Simulation
           {
             m_bEnabled = true;
           }
+          break;
+
+        case SimulationState.Running:
+          // A run started from Stopped captures the joint values that Reset writes back.
+          if (m_State == SimulationState.Stopped)
+            m_cacheObject.InitializeCache(Station.ActiveStation);
           break;
       }
       // The previous state is stored before the gallery update so the next change can compare

@@ -96,6 +96,10 @@ namespace Simulation.Tests
             Host.Open();
             Simulator.ActiveConfiguration.VirtualTimeMode = VirtualTimeMode.FreeRun;
             Host.Click("SimulationPlay");
+            // A free run can be paused, but a paused one cannot be stepped.
+            Assert.True(Host.Button("SimulationStep").Enabled);
+            Host.Click("SimulationStep");
+            Assert.Equal(SimulationState.Resumed, Simulator.State);
             Assert.False(Host.Button("SimulationStep").Enabled);
             Assert.Equal(SimulationResource.FreeRunError, Btn("SimulationStep").ToolTip);
             Host.Click("SimulationStop");
@@ -123,6 +127,25 @@ namespace Simulation.Tests
             mech.Name = "Robot2";
             Project.UndoContext.EndUndoStep();
             Assert.False(Host.Button("SimulationReset").Enabled);
+
+            // A controller's robot gets back the joint values it had at Play, not those of an
+            // earlier baseline (taken here while the station had no configuration).
+            var st = new Station { Name = "S" };
+            st.GraphicComponents.Add(mech = new Mechanism { Name = "Robot" });
+            var ctrl = new RsIrc5Controller { Name = "Ctrl" };
+            ctrl.MechanicalUnits.Add(new RsMechanicalUnit { Name = "ROB_1", Mechanism = mech });
+            st.Irc5Controllers.Add(ctrl);
+            mech.SetJointValues(new[] { 0.1 }, true);
+            Host.Open(st);
+            var cfg = new SimulationConfiguration { Name = "C" };
+            st.SimulationConfigurations.Add(cfg);
+            cfg.SimulatedObjects.Add(ctrl);
+            Simulator.ActiveConfiguration = cfg;
+            mech.SetJointValues(new[] { 0.2 }, true);
+            Host.Click("SimulationPlay");
+            Host.Click("SimulationStop");
+            Host.Click("SimulationReset");
+            Assert.Equal(new[] { 0.2 }, mech.GetJointValues());
         }
 
         [Fact]
