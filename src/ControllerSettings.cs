@@ -24,6 +24,8 @@ namespace RobotStudio.UI.Simulation
 			InitializeComponent();
 			_cfg = cfg;
 			checkBoxAutoStart.Checked = _cfg.AutoStartProgram;
+			// Also when that assignment changes nothing, the run mode group follows auto-start.
+			groupBox1.Enabled = checkBoxAutoStart.Checked;
 			// Handlers are already attached, so these assignments raise CheckedChanged and record
 			// undo steps whenever they change a control's state. A run mode other than Single or
 			// Continuous leaves both buttons unchecked.

@@ -79,11 +79,11 @@ namespace RobotStudio.UI.Simulation
         {
             // update the root node
             _model.Root.Children.Clear();
+            if (stn == null) return;
             var root = new SimulationTreeNode(stn, cfg);
             root.CheckBoxVisibility = System.Windows.Visibility.Hidden;
             root.StartExpanded = true;
             _model.Root.Children.Add(root);
-            if (stn == null) return;
             foreach (var c in stn.Irc5Controllers)
             {
                 var n = new SimulationTreeNode(c, cfg);

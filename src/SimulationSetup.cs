@@ -159,7 +159,7 @@ namespace RobotStudio.UI.Simulation
             // This is not caught by other conditionals below.
             if ((e.ChangedObject is SmartComponent || e.ChangedObject is RsIrc5Controller || e.ChangedObject is RsTask
                 || e.ChangedObject is Conveyor)
-                && e.ChangeType == ProjectObjectChangeType.Added)
+                && (e.ChangeType == ProjectObjectChangeType.Added || e.ChangeType == ProjectObjectChangeType.Removed))
             {
                 // The object must be marked for during the refresh period.
                 _doRefresh = true;

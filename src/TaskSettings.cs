@@ -46,7 +46,8 @@ namespace RobotStudio.UI.Simulation
             base.OnHandleDestroyed(e);
 
             // A new delegate with the same target and method removes the one added in the
-            // constructor. The control stays subscribed to the static event until then.
+            // constructor. The control stays subscribed to the static event until then, or until
+            // it is disposed.
             ProjectObject.ProjectObjectChanged -= new ProjectObjectChangedEventHandler(ProjectObject_ProjectObjectChanged);
         }
 
@@ -96,9 +97,9 @@ namespace RobotStudio.UI.Simulation
                     }
                   }
 
-                  RobSymbol symbol = await conn.Rapid.GetSymbol("/RAPID/T_ROB1/mainloop");
+                  RobSymbol symbol = await conn.Rapid.GetSymbol(sp.BlockUrl + "/mainloop");
                   RobSymbolModule paintModule = symbol as RobSymbolModule;
-                  symbol = await conn.Rapid.GetSymbol("/RAPID/T_ROB1/mainloop/main");
+                  symbol = await conn.Rapid.GetSymbol(sp.BlockUrl + "/mainloop/main");
                   // The main procedure is added only when mainloop resolves as a module.
                   if(paintModule != null)
                   {
@@ -187,6 +188,8 @@ namespace RobotStudio.UI.Simulation
 
         protected override void Dispose(bool disposing)
         {
+            // A control disposed before its handle was created never reaches OnHandleDestroyed.
+            ProjectObject.ProjectObjectChanged -= new ProjectObjectChangedEventHandler(ProjectObject_ProjectObjectChanged);
             if (disposing && (components != null))
             {
                 components.Dispose();

@@ -153,6 +153,17 @@ namespace Simulation.Tests
                 Assert.Equal(new[] { "main", "Helper", "Hidden", "Path_10" }, Listed(combo));
                 Assert.False(edit.Enabled);
             }
+
+            // Another task's panel offers that task's procedures, not the main of this task's mainloop module.
+            task.PathProcedures.Add(new RsPathProcedure("main") { ModuleName = "mainloop" });
+            var task2 = new RsTask { Name = "T_ROB2" };
+            task2.PathProcedures.Add(new RsPathProcedure("Path_20"));
+            ctrl.Tasks.Add(task2);
+            task2.EntryPoint = "Path_20";
+            ctrl.SystemState = SystemState.AutoMode;
+            panel = new TaskSettings(cfg, task2);
+            using (Show(panel))
+                Assert.Equal(new[] { "Path_20" }, Listed(Find<ComboBox>(panel, "comboBoxEntryPoint")));
         }
     }
 }
