@@ -52,9 +52,9 @@ namespace RobotStudio.UI.Simulation {
             };
             this.objectSelectionControl1.AddDropDownScope(Station.ActiveStation);
             // Rejects any change the filter would refuse, not only choices from the drop-down
-            // list.
+            // list; clearing the choice is always allowed.
             this.objectSelectionControl1.SelectedObjectChanging += (sender, args) => {
-                if (!this.objectSelectionControl1.Filter(args.ChangingObject))
+                if (args.ChangingObject != null && !this.objectSelectionControl1.Filter(args.ChangingObject))
                     args.Cancel = true;
             };
 

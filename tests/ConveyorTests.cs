@@ -225,6 +225,8 @@ namespace Simulation.Tests
             C<NumericTextBox>("numericTextBox1").Value = 0.3;
             Assert.False(ToolControlManager.ApplyActiveTool());   // no part chosen
             pick.Pick(box);
+            Assert.True(pick.Pick(null));   // the choice can be cleared again
+            pick.Pick(box);
             C<NumericTextBox>("numericTextBox1").Value = 0;
             Assert.False(ToolControlManager.ApplyActiveTool());
             Close();
