@@ -474,9 +474,9 @@ namespace RobotStudio.UI.Simulation
                     //Remove wobj0 as users can not select it
                     if (wobj != null && wobj.Name != "wobj0")
                     {
-                        // Only the name string is stored, so buttonAdd_Click's cast of the
-                        // selected item to RsWorkObject always yields null.
-                        comboBoxWorkobjcts.Items.Add(wobj.Name);
+                        // The work object itself is stored, so buttonAdd_Click can cast the
+                        // selected item back to RsWorkObject.
+                        comboBoxWorkobjcts.Items.Add(wobj);
                     }
                 }
 
