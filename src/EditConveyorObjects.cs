@@ -275,6 +275,7 @@ namespace RobotStudio.UI.Simulation
             this.comboBoxWorkobjcts.FormattingEnabled = true;
             resources.ApplyResources(this.comboBoxWorkobjcts, "comboBoxWorkobjcts");
             this.comboBoxWorkobjcts.Name = "comboBoxWorkobjcts";
+            this.comboBoxWorkobjcts.SelectedIndexChanged += new System.EventHandler(this.comboBoxWorkobjcts_SelectedIndexChanged);
             // 
             // comboBoxMechanicalUnits
             // 
@@ -504,6 +505,11 @@ namespace RobotStudio.UI.Simulation
         }
 
         private void listBoxStationParts_SelectedIndexChanged(object sender, System.EventArgs e)
+        {
+            CheckButttonStatus();
+        }
+
+        private void comboBoxWorkobjcts_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             CheckButttonStatus();
         }
