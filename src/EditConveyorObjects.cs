@@ -533,14 +533,16 @@ namespace RobotStudio.UI.Simulation
 
         private void buttonAdd_Click(object sender, System.EventArgs e)
         {
-            // The new entry is stored only in m_ListCnvObjects; the list view is not updated and
-            // Modified is not set.
+            // The new entry is stored in m_ListCnvObjects, shown in the list view and marks the
+            // dialog modified.
             ConveyorObjectsData cnvobj = new ConveyorObjectsData();
             cnvobj.gc = listBoxStationParts.SelectedItem as GraphicComponent;
             cnvobj.mechuint = comboBoxMechanicalUnits.SelectedItem as RsMechanicalUnit;
             cnvobj.wobj = comboBoxWorkobjcts.SelectedItem as RsWorkObject;
 
             m_ListCnvObjects.Add(cnvobj);
+            listViewConveyorObjects.Items.Add(new ListViewItem(new string[] { cnvobj.gc.Name, cnvobj.wobj.Name }));
+            Modified = true;
         }
         #endregion
 
