@@ -38,8 +38,8 @@ namespace RobotStudio.UI.Simulation
         private System.Windows.Forms.Button buttonAdd;
         private System.Windows.Forms.GroupBox groupBox4;
         /// <summary>
-        /// Holds ConveyorObjectsData entries; Init and buttonAdd_Click only add to it and nothing
-        /// here removes entries, so each Reset call adds one more empty entry.
+        /// Holds ConveyorObjectsData entries; Init empties it and adds one empty entry, and
+        /// buttonAdd_Click adds the entries the user makes.
         /// </summary>
         private ArrayList m_ListCnvObjects = new ArrayList();
 
@@ -369,8 +369,8 @@ namespace RobotStudio.UI.Simulation
         private void Init()
         {
 
-            // The items only ever get added, never cleared, so calling Init again through Reset
-            // appends the same parts and units a second time.
+            // Each list is cleared before it is filled, so calling Init again through Reset shows
+            // each part and unit once and drops the entries added since.
             UpdateListAvailableParts();
             UpdateListConveyorObjects();
             UpdateListAvaliableMechUnits();
@@ -380,6 +380,7 @@ namespace RobotStudio.UI.Simulation
 
         private void UpdateListAvailableParts()
         {
+            listBoxStationParts.Items.Clear();
             Station station = Station.ActiveStation;
 
             if (station == null)
@@ -409,6 +410,8 @@ namespace RobotStudio.UI.Simulation
 
         private void UpdateListConveyorObjects()
         {
+            m_ListCnvObjects.Clear();
+            listViewConveyorObjects.Items.Clear();
             ConveyorObjectsData cnvobj = new ConveyorObjectsData();
             // The entry added here has gc, wobj and mechuint all null, so its Name getter would
             // throw if read.
@@ -419,6 +422,7 @@ namespace RobotStudio.UI.Simulation
 
         private void UpdateListAvaliableMechUnits()
         {
+            comboBoxMechanicalUnits.Items.Clear();
             Station station = Station.ActiveStation;
 
             if (station == null)
