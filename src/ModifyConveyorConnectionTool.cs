@@ -90,7 +90,7 @@ namespace RobotStudio.UI.Simulation {
 
         /// <summary>
         /// Apply is disabled while the async apply runs so a second click cannot start an
-        /// overlapping apply; finally enables it again on success and on failure.
+        /// overlapping apply; on failure it is enabled again, on success validation decides.
         /// </summary>
         private async void ModifyConveyorConnectionTool_Apply(Object sender, EventArgs e) {
             EnableApplyButton(false);
@@ -110,9 +110,7 @@ namespace RobotStudio.UI.Simulation {
             catch (Exception ex) {
                 ApplicationLogger.LogException(ex);
             }
-            finally {
-                EnableApplyButton(true);
-            }
+            EnableApplyButton(true);
         }
 
         private void ModifyConveyorConnectionTool_Load(Object sender, EventArgs e) {
