@@ -38,8 +38,8 @@ namespace RobotStudio.UI.Simulation
         private System.Windows.Forms.Button buttonAdd;
         private System.Windows.Forms.GroupBox groupBox4;
         /// <summary>
-        /// Holds ConveyorObjectsData entries; Init and buttonAdd_Click only add to it and nothing
-        /// here removes entries, so each Reset call adds one more empty entry.
+        /// Holds ConveyorObjectsData entries; Init empties it and adds one empty entry, and
+        /// buttonAdd_Click adds the entries the user makes.
         /// </summary>
         private ArrayList m_ListCnvObjects = new ArrayList();
 
@@ -275,6 +275,7 @@ namespace RobotStudio.UI.Simulation
             this.comboBoxWorkobjcts.FormattingEnabled = true;
             resources.ApplyResources(this.comboBoxWorkobjcts, "comboBoxWorkobjcts");
             this.comboBoxWorkobjcts.Name = "comboBoxWorkobjcts";
+            this.comboBoxWorkobjcts.SelectedIndexChanged += new System.EventHandler(this.comboBoxWorkobjcts_SelectedIndexChanged);
             // 
             // comboBoxMechanicalUnits
             // 
@@ -368,8 +369,8 @@ namespace RobotStudio.UI.Simulation
         private void Init()
         {
 
-            // The items only ever get added, never cleared, so calling Init again through Reset
-            // appends the same parts and units a second time.
+            // Each list is cleared before it is filled, so calling Init again through Reset shows
+            // each part and unit once and drops the entries added since.
             UpdateListAvailableParts();
             UpdateListConveyorObjects();
             UpdateListAvaliableMechUnits();
@@ -379,6 +380,7 @@ namespace RobotStudio.UI.Simulation
 
         private void UpdateListAvailableParts()
         {
+            listBoxStationParts.Items.Clear();
             Station station = Station.ActiveStation;
 
             if (station == null)
@@ -408,6 +410,8 @@ namespace RobotStudio.UI.Simulation
 
         private void UpdateListConveyorObjects()
         {
+            m_ListCnvObjects.Clear();
+            listViewConveyorObjects.Items.Clear();
             ConveyorObjectsData cnvobj = new ConveyorObjectsData();
             // The entry added here has gc, wobj and mechuint all null, so its Name getter would
             // throw if read.
@@ -418,6 +422,7 @@ namespace RobotStudio.UI.Simulation
 
         private void UpdateListAvaliableMechUnits()
         {
+            comboBoxMechanicalUnits.Items.Clear();
             Station station = Station.ActiveStation;
 
             if (station == null)
@@ -474,9 +479,9 @@ namespace RobotStudio.UI.Simulation
                     //Remove wobj0 as users can not select it
                     if (wobj != null && wobj.Name != "wobj0")
                     {
-                        // Only the name string is stored, so buttonAdd_Click's cast of the
-                        // selected item to RsWorkObject always yields null.
-                        comboBoxWorkobjcts.Items.Add(wobj.Name);
+                        // The work object itself is stored, so buttonAdd_Click can cast the
+                        // selected item back to RsWorkObject.
+                        comboBoxWorkobjcts.Items.Add(wobj);
                     }
                 }
 
@@ -508,6 +513,11 @@ namespace RobotStudio.UI.Simulation
             CheckButttonStatus();
         }
 
+        private void comboBoxWorkobjcts_SelectedIndexChanged(object sender, System.EventArgs e)
+        {
+            CheckButttonStatus();
+        }
+
         private void CheckButttonStatus()
         {
             // Both buttons are disabled first; Add is enabled again only when a part, a unit and a
@@ -527,14 +537,16 @@ namespace RobotStudio.UI.Simulation
 
         private void buttonAdd_Click(object sender, System.EventArgs e)
         {
-            // The new entry is stored only in m_ListCnvObjects; the list view is not updated and
-            // Modified is not set.
+            // The new entry is stored in m_ListCnvObjects, shown in the list view and marks the
+            // dialog modified.
             ConveyorObjectsData cnvobj = new ConveyorObjectsData();
             cnvobj.gc = listBoxStationParts.SelectedItem as GraphicComponent;
             cnvobj.mechuint = comboBoxMechanicalUnits.SelectedItem as RsMechanicalUnit;
             cnvobj.wobj = comboBoxWorkobjcts.SelectedItem as RsWorkObject;
 
             m_ListCnvObjects.Add(cnvobj);
+            listViewConveyorObjects.Items.Add(new ListViewItem(new string[] { cnvobj.gc.Name, cnvobj.wobj.Name }));
+            Modified = true;
         }
         #endregion
 
