@@ -667,8 +667,9 @@ namespace RobotStudio.UI.Simulation
                         // The condition text is converted to the watched value's own type, so "="
                         // and "!=" compare like with like.
                         object rightValue = Convert.ChangeType(condParts[2], newValue.GetType());
-                        double leftNumber = Convert.ToDouble(newValue);
-                        double rightNumber = Convert.ToDouble(rightValue);
+                        // A string is not read as a number; its "=" and "!=" compare the values.
+                        double leftNumber = newValue is string ? double.NaN : Convert.ToDouble(newValue);
+                        double rightNumber = newValue is string ? double.NaN : Convert.ToDouble(rightValue);
 
                         if (op == "=")
                         {

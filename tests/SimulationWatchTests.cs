@@ -198,6 +198,23 @@ namespace Simulation.Tests
         }
 
         [Fact]
+        public void StringConditionBreaksWhenEqual()
+        {
+            var sc = OpenStation(out _);
+            sc.Properties.Add(new DynamicProperty("Status", typeof(string), "idle"));
+            var w = new Watch();
+            w.Add("Logic", "Status");
+            w.Condition("Status", Answer("=", "done"));
+            w.Row("Status").Checked = true;
+            Host.Click("SimulationPlay");
+            sc.Properties["Status"].Value = "busy";
+            Assert.Equal(SimulationState.Running, Simulator.State);
+            sc.Properties["Status"].Value = "done";
+            Assert.Equal(SimulationState.Resumed, Simulator.State);
+            Host.Click("SimulationStop");
+        }
+
+        [Fact]
         public void WatchListIsStoredOnSaveAndRestoredOnOpen()
         {
             var sc = OpenStation(out var station);
