@@ -659,10 +659,10 @@ namespace RobotStudio.UI.Simulation
                     // with condition
                     try
                     {
-                        // A condition reads as three space-separated tokens: a name, an operator
-                        // and a value. Only the operator and value are used, and the value is
-                        // stored in SI units.
-                        string[] condParts = condStr.Split(new char[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+                        // A condition reads as three space-separated parts: a name, an operator
+                        // and a value, which keeps any spaces of its own. Only the operator and
+                        // value are used, and the value is stored in SI units.
+                        string[] condParts = condStr.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
                         string op = condParts[1];
                         // The condition text is converted to the watched value's own type, so "="
                         // and "!=" compare like with like.

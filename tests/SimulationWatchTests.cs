@@ -198,18 +198,18 @@ namespace Simulation.Tests
         }
 
         [Fact]
-        public void StringConditionBreaksWhenEqual()
+        public void StringConditionBreaksOnTheWholeValue()
         {
             var sc = OpenStation(out _);
             sc.Properties.Add(new DynamicProperty("Status", typeof(string), "idle"));
             var w = new Watch();
             w.Add("Logic", "Status");
-            w.Condition("Status", Answer("=", "done"));
+            w.Condition("Status", Answer("=", "part done"));
             w.Row("Status").Checked = true;
             Host.Click("SimulationPlay");
-            sc.Properties["Status"].Value = "busy";
+            sc.Properties["Status"].Value = "part";
             Assert.Equal(SimulationState.Running, Simulator.State);
-            sc.Properties["Status"].Value = "done";
+            sc.Properties["Status"].Value = "part done";
             Assert.Equal(SimulationState.Resumed, Simulator.State);
             Host.Click("SimulationStop");
         }
