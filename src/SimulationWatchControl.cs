@@ -769,6 +769,17 @@ namespace RobotStudio.UI.Simulation
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                Project.ActiveProjectChanged -= Project_ActiveProjectChanged;
+                ProjectObject.ProjectObjectChanged -= Project_ProjectObjectChanged;
+                Simulator.StateChanged -= Simulator_StateChanged;
+                if (this.activeProject != null)
+                    this.activeProject.Saving -= activeProject_Saving;
+                // With no rows left, the watched objects' handlers are detached too.
+                this.listView1.Items.Clear();
+                UpdateSubscriptions();
+            }
             if (disposing && (components != null))
                 components.Dispose();
             base.Dispose(disposing);

@@ -215,6 +215,28 @@ namespace Simulation.Tests
         }
 
         [Fact]
+        public void ADisposedWatchNoLongerFollowsTheProjectOrItsObjects()
+        {
+            var sc = OpenStation(out var station);
+            var w = new Watch();
+            w.Add("Logic", "Count");
+            w.Condition("Count", Answer("=", "3"));
+            w.Row("Count").Checked = true;
+            station.RaiseSaving();
+            var closed = new SimulationWatchControl();
+            Host.Open();
+            Host.Open(station);   // both lists load the checked watch
+            closed.Dispose();
+            w.Row("Count").Checked = false;
+            Host.Click("SimulationPlay");
+            sc.Properties["Count"].Value = 3;
+            Assert.Equal(SimulationState.Running, Simulator.State);
+            Host.Click("SimulationStop");
+            station.RaiseSaving();
+            Assert.Contains("break=\"False\"", station.Attributes["SimulationWatch"]);
+        }
+
+        [Fact]
         public void WatchListIsStoredOnSaveAndRestoredOnOpen()
         {
             var sc = OpenStation(out var station);
