@@ -43,8 +43,9 @@ namespace RobotStudio.UI.Simulation
 
         private void Project_ActiveProjectChanged(object sender, EventArgs e)
         {
-            this.subscribedObjects.Clear();
             this.listView1.Items.Clear();
+            // With no rows left, the old project's objects lose this control's handlers.
+            UpdateSubscriptions();
 
             // The handler is detached from the old project before the reference is replaced, so an
             // old project's save cannot overwrite its attribute from this list.
