@@ -676,7 +676,7 @@ namespace RobotStudio.UI.Simulation
                         {
                             BuiltinQuantity quantity = FindValueQuantity(lvi);
                             if (quantity == BuiltinQuantity.Length)
-                                eval = (leftNumber >= rightNumber && leftNumber < rightNumber + 0.024);
+                                eval = (leftNumber >= rightNumber - 0.012 && leftNumber < rightNumber + 0.012);
                             else
                                 eval = object.Equals(newValue, rightValue);
                         }
