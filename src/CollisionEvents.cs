@@ -21,6 +21,8 @@ namespace RobotStudio.UI.Simulation
 		private static bool bLogToFile;
 		private static string logFile;
 		private static StreamWriter swLog;
+		// Guards swLog: the timer closes it on a thread-pool thread while events write to it.
+		private static readonly object logLock = new object();
 		private static Timer timer1;
 
 		public static void Initialize()
@@ -79,11 +81,14 @@ namespace RobotStudio.UI.Simulation
         {
 			// The field is cleared before Close, so the next event opens a fresh writer. This
 			// callback runs on a thread-pool thread.
-			if (swLog != null)
+			lock (logLock)
 			{
-				var sw = swLog;
-				swLog = null;
-				sw.Close();
+				if (swLog != null)
+				{
+					var sw = swLog;
+					swLog = null;
+					sw.Close();
+				}
 			}
 		}
 
@@ -143,21 +148,24 @@ namespace RobotStudio.UI.Simulation
 					}
 					if (bLogToFile)
 					{
-						if (swLog == null)
+						lock (logLock)
 						{
-							try
+							if (swLog == null)
 							{
-								// Opened in append mode, so entries build up across runs in the
-								// same file.
-								swLog = new System.IO.StreamWriter(logFile, true);
+								try
+								{
+									// Opened in append mode, so entries build up across runs in the
+									// same file.
+									swLog = new System.IO.StreamWriter(logFile, true);
+								}
+								catch (Exception) { }
 							}
-							catch (Exception) { }
-						}
-						if (swLog != null)
-						{
-							swLog.WriteLine(DateTime.Now.ToString() + ": " + str);
-							// One-shot 2000 ms timer; each new event pushes the close back.
-							timer1.Change(2000, -1);
+							if (swLog != null)
+							{
+								swLog.WriteLine(DateTime.Now.ToString() + ": " + str);
+								// One-shot 2000 ms timer; each new event pushes the close back.
+								timer1.Change(2000, -1);
+							}
 						}
 					}
 				}
