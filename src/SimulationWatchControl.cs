@@ -43,8 +43,9 @@ namespace RobotStudio.UI.Simulation
 
         private void Project_ActiveProjectChanged(object sender, EventArgs e)
         {
-            this.subscribedObjects.Clear();
             this.listView1.Items.Clear();
+            // With no rows left, the old project's objects lose this control's handlers.
+            UpdateSubscriptions();
 
             // The handler is detached from the old project before the reference is replaced, so an
             // old project's save cannot overwrite its attribute from this list.
@@ -659,22 +660,23 @@ namespace RobotStudio.UI.Simulation
                     // with condition
                     try
                     {
-                        // A condition reads as three space-separated tokens: a name, an operator
-                        // and a value. Only the operator and value are used, and the value is
-                        // stored in SI units.
-                        string[] condParts = condStr.Split(new char[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+                        // A condition reads as three space-separated parts: a name, an operator
+                        // and a value, which keeps any spaces of its own. Only the operator and
+                        // value are used, and the value is stored in SI units.
+                        string[] condParts = condStr.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
                         string op = condParts[1];
                         // The condition text is converted to the watched value's own type, so "="
                         // and "!=" compare like with like.
                         object rightValue = Convert.ChangeType(condParts[2], newValue.GetType());
-                        double leftNumber = Convert.ToDouble(newValue);
-                        double rightNumber = Convert.ToDouble(rightValue);
+                        // A string is not read as a number; its "=" and "!=" compare the values.
+                        double leftNumber = newValue is string ? double.NaN : Convert.ToDouble(newValue);
+                        double rightNumber = newValue is string ? double.NaN : Convert.ToDouble(rightValue);
 
                         if (op == "=")
                         {
                             BuiltinQuantity quantity = FindValueQuantity(lvi);
                             if (quantity == BuiltinQuantity.Length)
-                                eval = (leftNumber >= rightNumber && leftNumber < rightNumber + 0.024);
+                                eval = (leftNumber >= rightNumber - 0.012 && leftNumber < rightNumber + 0.012);
                             else
                                 eval = object.Equals(newValue, rightValue);
                         }
@@ -768,6 +770,17 @@ namespace RobotStudio.UI.Simulation
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                Project.ActiveProjectChanged -= Project_ActiveProjectChanged;
+                ProjectObject.ProjectObjectChanged -= Project_ProjectObjectChanged;
+                Simulator.StateChanged -= Simulator_StateChanged;
+                if (this.activeProject != null)
+                    this.activeProject.Saving -= activeProject_Saving;
+                // With no rows left, the watched objects' handlers are detached too.
+                this.listView1.Items.Clear();
+                UpdateSubscriptions();
+            }
             if (disposing && (components != null))
                 components.Dispose();
             base.Dispose(disposing);

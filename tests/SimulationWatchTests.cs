@@ -198,6 +198,45 @@ namespace Simulation.Tests
         }
 
         [Fact]
+        public void StringConditionBreaksOnTheWholeValue()
+        {
+            var sc = OpenStation(out _);
+            sc.Properties.Add(new DynamicProperty("Status", typeof(string), "idle"));
+            var w = new Watch();
+            w.Add("Logic", "Status");
+            w.Condition("Status", Answer("=", "part done"));
+            w.Row("Status").Checked = true;
+            Host.Click("SimulationPlay");
+            sc.Properties["Status"].Value = "part";
+            Assert.Equal(SimulationState.Running, Simulator.State);
+            sc.Properties["Status"].Value = "part done";
+            Assert.Equal(SimulationState.Resumed, Simulator.State);
+            Host.Click("SimulationStop");
+        }
+
+        [Fact]
+        public void ADisposedWatchNoLongerFollowsTheProjectOrItsObjects()
+        {
+            var sc = OpenStation(out var station);
+            var w = new Watch();
+            w.Add("Logic", "Count");
+            w.Condition("Count", Answer("=", "3"));
+            w.Row("Count").Checked = true;
+            station.RaiseSaving();
+            var closed = new SimulationWatchControl();
+            Host.Open();
+            Host.Open(station);   // both lists load the checked watch
+            closed.Dispose();
+            w.Row("Count").Checked = false;
+            Host.Click("SimulationPlay");
+            sc.Properties["Count"].Value = 3;
+            Assert.Equal(SimulationState.Running, Simulator.State);
+            Host.Click("SimulationStop");
+            station.RaiseSaving();
+            Assert.Contains("break=\"False\"", station.Attributes["SimulationWatch"]);
+        }
+
+        [Fact]
         public void WatchListIsStoredOnSaveAndRestoredOnOpen()
         {
             var sc = OpenStation(out var station);
