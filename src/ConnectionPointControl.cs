@@ -27,7 +27,7 @@ namespace RobotStudio.UI.Simulation
 
 		public double StartWindowWidth => numericStartWindowWidth.Value;
 
-		public bool UseStationLayot => radioStation.Checked;
+		public bool UseStationLayout => radioStation.Checked;
 
 		private Conveyor Conveyor { get; set; } = null;
 
@@ -176,7 +176,7 @@ namespace RobotStudio.UI.Simulation
 			this.numericMinDist.Value = minDist;
 
 			double startWinWidth = 0;
-			bool sucsess = this.GetStartWinWidth(ref startWinWidth);
+			this.GetStartWinWidth(ref startWinWidth);
 
 			this.numericStartWindowWidth.Value = startWinWidth;
 
@@ -192,7 +192,7 @@ namespace RobotStudio.UI.Simulation
 		private bool GetStartWinWidth(ref double startWinWidth)
 		{
 			startWinWidth = 0.010;
-			bool paintWarning = false;
+			bool parameterFound = false;
 			var cfg = this.MechanicalUnit == null ? null : Services.Controller.VcManager.GetConfigData(this.MechanicalUnit);
 
 			if (cfg != null)
@@ -214,11 +214,11 @@ namespace RobotStudio.UI.Simulation
 
 					// Unit names are matched case-insensitively. The first entry whose type starts
 					// with StartWinWidth wins.
-					var querry = cfg.EioCommands.Where(e => e.Unit.Equals(cfgCnvObj.Unit, StringComparison.OrdinalIgnoreCase));
-					var paramStartWinWidth = querry.FirstOrDefault(c => c.Type.StartsWith("StartWinWidth"));
+					var query = cfg.EioCommands.Where(e => e.Unit.Equals(cfgCnvObj.Unit, StringComparison.OrdinalIgnoreCase));
+					var paramStartWinWidth = query.FirstOrDefault(c => c.Type.StartsWith("StartWinWidth"));
 
-					paintWarning = paramStartWinWidth != null;
-					if (paintWarning && !String.IsNullOrEmpty(paramStartWinWidth.Value))
+					parameterFound = paramStartWinWidth != null;
+					if (parameterFound && !String.IsNullOrEmpty(paramStartWinWidth.Value))
 					{
 						// The value is configuration text, so it is parsed with the invariant
 						// culture. 250 becomes 0.25 m.
@@ -235,7 +235,7 @@ namespace RobotStudio.UI.Simulation
 					if (para != null)
 					{
 						startWinWidth = para.StWndWidth / 1000; // convert from mm to meter
-						paintWarning = true;
+						parameterFound = true;
 					}
 					else
 					{
@@ -249,7 +249,7 @@ namespace RobotStudio.UI.Simulation
 				}
 			}
 
-			return paintWarning;
+			return parameterFound;
 		}
 
 		private bool ValidateInput()
@@ -285,8 +285,8 @@ namespace RobotStudio.UI.Simulation
 			double startWinWidth = 0;
 			// The paint parameter warning is shown when GetStartWinWidth returns false. It is
 			// cleared again at the top of each validation.
-			bool nayGoodParameters = !this.GetStartWinWidth(ref startWinWidth);
-			string paintWarning = nayGoodParameters ? SimulationResource.CnvPaintParamsWarning : String.Empty;
+			bool missingParameters = !this.GetStartWinWidth(ref startWinWidth);
+			string paintWarning = missingParameters ? SimulationResource.CnvPaintParamsWarning : String.Empty;
 			this.errorProvider1.SetError(this.groupBoxConnectionWindow, paintWarning);
 
 			// ###################################################################

@@ -373,7 +373,7 @@ namespace RobotStudio.UI.Simulation
             // each part and unit once and drops the entries added since.
             UpdateListAvailableParts();
             UpdateListConveyorObjects();
-            UpdateListAvaliableMechUnits();
+            UpdateListAvailableMechUnits();
             buttonAdd.Enabled = false;
             buttonRemove.Enabled = false;
         }
@@ -413,14 +413,14 @@ namespace RobotStudio.UI.Simulation
             m_ListCnvObjects.Clear();
             listViewConveyorObjects.Items.Clear();
             ConveyorObjectsData cnvobj = new ConveyorObjectsData();
-            // The entry added here has gc, wobj and mechuint all null, so its Name getter would
+            // The entry added here has gc, wobj and mechUnit all null, so its Name getter would
             // throw if read.
             m_ListCnvObjects.Add(cnvobj);
             
             
         }
 
-        private void UpdateListAvaliableMechUnits()
+        private void UpdateListAvailableMechUnits()
         {
             comboBoxMechanicalUnits.Items.Clear();
             Station station = Station.ActiveStation;
@@ -494,7 +494,7 @@ namespace RobotStudio.UI.Simulation
             
             }
 
-            CheckButttonStatus();
+            CheckButtonStatus();
 
         }
 
@@ -505,20 +505,20 @@ namespace RobotStudio.UI.Simulation
         private void listBoxConveyorObjects_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             listBoxStationParts.ClearSelected();
-            CheckButttonStatus();
+            CheckButtonStatus();
         }
 
         private void listBoxStationParts_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            CheckButttonStatus();
+            CheckButtonStatus();
         }
 
         private void comboBoxWorkobjcts_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            CheckButttonStatus();
+            CheckButtonStatus();
         }
 
-        private void CheckButttonStatus()
+        private void CheckButtonStatus()
         {
             // Both buttons are disabled first; Add is enabled again only when a part, a unit and a
             // work object are all selected, and Remove is never enabled here.
@@ -541,7 +541,7 @@ namespace RobotStudio.UI.Simulation
             // dialog modified.
             ConveyorObjectsData cnvobj = new ConveyorObjectsData();
             cnvobj.gc = listBoxStationParts.SelectedItem as GraphicComponent;
-            cnvobj.mechuint = comboBoxMechanicalUnits.SelectedItem as RsMechanicalUnit;
+            cnvobj.mechUnit = comboBoxMechanicalUnits.SelectedItem as RsMechanicalUnit;
             cnvobj.wobj = comboBoxWorkobjcts.SelectedItem as RsWorkObject;
 
             m_ListCnvObjects.Add(cnvobj);
@@ -559,7 +559,7 @@ namespace RobotStudio.UI.Simulation
         {
             public GraphicComponent gc;
             public RsWorkObject wobj;
-            public RsMechanicalUnit mechuint;
+            public RsMechanicalUnit mechUnit;
 
             /// <summary>
             /// Reading Name throws when gc is null, as it is for entries created without a selected

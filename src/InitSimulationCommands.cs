@@ -69,14 +69,14 @@ namespace RobotStudio.UI.Simulation
             {
                 // CurrentTime is multiplied by 1e-3 to get SI seconds before converting it for
                 // display; for example 2500 becomes 2.5 in SI.
-                var curTicks = ABB.Robotics.RobotStudio.Quantity.Time.ActiveMeasuringUnit.ConvertFromSIToDisplayString(Simulator.CurrentTime * 1e-3);
+                var curTimeText = ABB.Robotics.RobotStudio.Quantity.Time.ActiveMeasuringUnit.ConvertFromSIToDisplayString(Simulator.CurrentTime * 1e-3);
 
                 // The caption is set only when the formatted text changes, which skips redraws on
                 // ticks that would show the same value.
-                if (curTicks != lastPrintedVal)
+                if (curTimeText != lastPrintedVal)
                 {
-                    lastPrintedVal = curTicks;
-                    _simTimePaneTextCtl.Caption = string.Format(SimulationResource.SimulationTimePane, curTicks);
+                    lastPrintedVal = curTimeText;
+                    _simTimePaneTextCtl.Caption = string.Format(SimulationResource.SimulationTimePane, curTimeText);
                 }
             };
         }
@@ -85,11 +85,11 @@ namespace RobotStudio.UI.Simulation
         {
             // ToList copies each set of windows first, since closing a window changes the
             // collection being walked.
-            foreach (var signalSetupWnd in UIEnvironment.Windows.OfType<SignalAnalyzerWindow>().ToList())
-                signalSetupWnd.Close();
+            foreach (var signalAnalyzerWnd in UIEnvironment.Windows.OfType<SignalAnalyzerWindow>().ToList())
+                signalAnalyzerWnd.Close();
 
-            foreach (var signalSetupWnd in UIEnvironment.Windows.OfType<SignalRecordingsWindow>().ToList())
-                signalSetupWnd.Close();
+            foreach (var signalRecordingsWnd in UIEnvironment.Windows.OfType<SignalRecordingsWindow>().ToList())
+                signalRecordingsWnd.Close();
 
             foreach (var signalSetupWnd in UIEnvironment.Windows.OfType<SignalSetupWindow>().ToList())
                 signalSetupWnd.Close();

@@ -96,7 +96,6 @@ namespace RobotStudio.UI.Simulation {
             EnableApplyButton(false);
             try {
                 ConveyorConnection connection = SelectedConnection;
-                Conveyor conv = (Conveyor)connection.Parent;
                 RsMechanicalUnit mechanicalUnit = (RsMechanicalUnit)comboMechUnit.SelectedItem;
                 // In the source mechanical unit might have been updated.
                 connection.MechanicalUnitName = mechanicalUnit.Name;
@@ -217,7 +216,7 @@ namespace RobotStudio.UI.Simulation {
             // Counts as a change only when the station layout is used, task frame alignment is
             // requested and the unit's base frame is not already identity within the given
             // tolerances.
-            if (connectionPointControl.UseStationLayot && !VcManager.AreEqual(mechUnit.BaseFrame.Matrix, Matrix4.Identity, false, 0.001, 0.00001) && connectionPointControl.AlignTaskFrame) {
+            if (connectionPointControl.UseStationLayout && !VcManager.AreEqual(mechUnit.BaseFrame.Matrix, Matrix4.Identity, false, 0.001, 0.00001) && connectionPointControl.AlignTaskFrame) {
                 return true;
             }
             if (!ApiServices.Conveyor.IsBaseFrameUpdated(connection)) {

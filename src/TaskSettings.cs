@@ -98,10 +98,10 @@ namespace RobotStudio.UI.Simulation
                   }
 
                   RobSymbol symbol = await conn.Rapid.GetSymbol(sp.BlockUrl + "/mainloop");
-                  RobSymbolModule paintModule = symbol as RobSymbolModule;
+                  RobSymbolModule mainloopModule = symbol as RobSymbolModule;
                   symbol = await conn.Rapid.GetSymbol(sp.BlockUrl + "/mainloop/main");
                   // The main procedure is added only when mainloop resolves as a module.
-                  if(paintModule != null)
+                  if(mainloopModule != null)
                   {
                     RobSymbolProcedure mainloopProc = symbol as RobSymbolProcedure;
                     if (mainloopProc != null)

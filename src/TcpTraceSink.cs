@@ -213,8 +213,8 @@ namespace RobotStudio.UI.Simulation {
                     if (t > 1)
                         t = 1;
                     var r = ColorRamp((double)t);
-                    var b = ColorRamp(1.0 - (double)t);
-                    c = Color.FromArgb(r, b, 0);
+                    var g = ColorRamp(1.0 - (double)t);
+                    c = Color.FromArgb(r, g, 0);
                 }
             }
             return c;

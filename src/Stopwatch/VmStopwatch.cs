@@ -156,10 +156,10 @@ namespace RobotStudio.UI.Simulation.Stopwatch
             // expanded state. Items created on the first build start collapsed; ones added later
             // start expanded. Stopwatches with UIVisible false are left out.
             var newItems = 
-                from strt in _simConfig.Stopwatches
-                where strt.UIVisible
-                select Items.FirstOrDefault(i => i.SimulationStopwatch == strt) ?? 
-                    new VmStopwatchItem(strt, this, firstTime == false);
+                from stopwatch in _simConfig.Stopwatches
+                where stopwatch.UIVisible
+                select Items.FirstOrDefault(i => i.SimulationStopwatch == stopwatch) ?? 
+                    new VmStopwatchItem(stopwatch, this, firstTime == false);
             Items.SyncFrom(newItems, false);
         }
 
@@ -206,7 +206,7 @@ namespace RobotStudio.UI.Simulation.Stopwatch
             }
             else
             {
-                // Simulation and None triggers have no source to choose.
+                // Value and None triggers have no source to choose.
                 return Enumerable.Empty<ProjectObject>();
             }
         }
