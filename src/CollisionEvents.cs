@@ -23,7 +23,7 @@ namespace RobotStudio.UI.Simulation
 		private static StreamWriter swLog;
 		// Guards swLog: the timer closes it on a thread-pool thread while events write to it.
 		private static readonly object logLock = new object();
-		private static Timer timer1;
+		private static Timer logCloseTimer;
 
 		public static void Initialize()
 		{
@@ -33,7 +33,7 @@ namespace RobotStudio.UI.Simulation
 			Simulator.StateChanged += new EventHandler(Simulator_StateChanged);
 			// Created stopped. After each log write it is armed once, so the file closes 2 s after
 			// the last write.
-			timer1 = new Timer(new TimerCallback(Timer1_Callback), null, Timeout.Infinite, Timeout.Infinite); // disable timer for now
+			logCloseTimer = new Timer(new TimerCallback(LogCloseTimer_Callback), null, Timeout.Infinite, Timeout.Infinite); // disable timer for now
 
 			InitFromOptions();
 		}
@@ -77,7 +77,7 @@ namespace RobotStudio.UI.Simulation
 			}
 		}
 
-		public static void Timer1_Callback(Object state)
+		public static void LogCloseTimer_Callback(Object state)
         {
 			// The field is cleared before Close, so the next event opens a fresh writer. This
 			// callback runs on a thread-pool thread.
@@ -156,7 +156,7 @@ namespace RobotStudio.UI.Simulation
 								{
 									// Opened in append mode, so entries build up across runs in the
 									// same file.
-									swLog = new System.IO.StreamWriter(logFile, true);
+									swLog = new StreamWriter(logFile, true);
 								}
 								catch (Exception) { }
 							}
@@ -164,7 +164,7 @@ namespace RobotStudio.UI.Simulation
 							{
 								swLog.WriteLine(DateTime.Now.ToString() + ": " + str);
 								// One-shot 2000 ms timer; each new event pushes the close back.
-								timer1.Change(2000, -1);
+								logCloseTimer.Change(2000, Timeout.Infinite);
 							}
 						}
 					}
