@@ -29,7 +29,7 @@ namespace RobotStudio.UI.Simulation {
             };
 
             cbbPartToPrototype.ExecuteCommand += (sender, args) => {
-                var ctc = ToolControlManager.ShowTool(typeof(CreateConveyorObjectPrototypeTool), "AddToConveyorObjectSource") as CreateConveyorObjectPrototypeTool;
+                ToolControlManager.ShowTool(typeof(CreateConveyorObjectPrototypeTool), "AddToConveyorObjectSource");
                 // no changes need to be done, it all happens inside the tool
             };
 
@@ -62,7 +62,7 @@ namespace RobotStudio.UI.Simulation {
             };
             //the tool itself has everything to actually do the work
             cbbSetPitch.ExecuteCommand += (sender, args) => {
-                var stp = ToolControlManager.ShowTool(typeof(SetPitchTool), "SetPitchAndOffset") as SetPitchTool;
+                ToolControlManager.ShowTool(typeof(SetPitchTool), "SetPitchAndOffset");
             };
 
             var PlaceRemoveObject = CommandBarButton.FromID("PlaceConveyorObject");
@@ -150,7 +150,6 @@ namespace RobotStudio.UI.Simulation {
         /// detached.
         /// </summary>
         static void ToggleWobjAttached(ConveyorObject conveyorObject, RsWorkObject wobj) {
-            var conveyor = (ABB.Robotics.RobotStudio.Stations.Conveyor)conveyorObject.Parent;
             if (wobj.GetUserFrameFollowObject() != conveyorObject) {
                 var otherCo = wobj.GetUserFrameFollowObject() as ConveyorObject;
                 if (otherCo != null) otherCo.DetachWorkObject(wobj);
@@ -169,9 +168,7 @@ namespace RobotStudio.UI.Simulation {
                 else
                     return prototype.ConveyorObject;
             } else if (Selection.SelectedObjects.SingleSelectedObject is ConveyorObject) {
-                var co = Selection.SelectedObjects.SingleSelectedObject as ConveyorObject;
-                if (co == null) return null;
-                return co;
+                return Selection.SelectedObjects.SingleSelectedObject as ConveyorObject;
             }
             return null;
         }

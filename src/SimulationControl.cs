@@ -131,7 +131,7 @@ namespace RobotStudio.UI.Simulation
         case "SimulationStop":
           // Stop is enabled only while the simulation is running or resumed, regardless of station
           // contents.
-          e.Enabled = (((Simulator.State == SimulationState.Running) || (Simulator.State == SimulationState.Resumed)));
+          e.Enabled = Simulator.State == SimulationState.Running || Simulator.State == SimulationState.Resumed;
           break;
         case "SimulationOptions":
           e.Enabled = true;
@@ -183,7 +183,7 @@ namespace RobotStudio.UI.Simulation
       }
 
       // Check we have any virtual objects to simulate
-      bool hasObjectsToSimulate = ApiServices.Physics != null ? ApiServices.Physics.CanSimulate() : false;
+      bool hasObjectsToSimulate = ApiServices.Physics != null && ApiServices.Physics.CanSimulate();
       // Start is refused only when the physics service has nothing to simulate and the
       // configuration lists no simulated objects.
       if (!hasObjectsToSimulate && Simulator.ActiveConfiguration.SimulatedObjects.Count == 0)
@@ -192,7 +192,7 @@ namespace RobotStudio.UI.Simulation
         return false;
       }
 
-      bool enableStart = hasObjectsToSimulate; ;
+      bool enableStart = hasObjectsToSimulate;
       switch (Simulator.State)
       {
         case SimulationState.Resumed:
@@ -216,9 +216,8 @@ namespace RobotStudio.UI.Simulation
               {
                 enableStart = true;
               }
-              else if (obj is RsIrc5Controller)
+              else if (obj is RsIrc5Controller controller)
               {
-                RsIrc5Controller controller = (RsIrc5Controller)obj;
                 ControllerSimulationConfiguration controllerSimConfig = Simulator.ActiveConfiguration.ControllerConfigurations[controller];
 
                 // controller does not have to have program loaded to be selected for a simulation

@@ -214,16 +214,14 @@ namespace RobotStudio.UI.Simulation
         case SimulationState.Resumed:
         case SimulationState.Running:
           //block any changes to simulation configuration
-          CommandBarPopup cmdSimConf = CommandBarPopup.FromID("SimulationStateGallery");
           // The configuration gallery is locked while a simulation runs so the active
           // configuration cannot change mid-run.
-          cmdSimConf.Enabled = CommandBarPopupEnableMode.Never;
+          CommandBarPopup.FromID("SimulationStateGallery").Enabled = CommandBarPopupEnableMode.Never;
           break;
 
         default:
           //allow changes to simulation configuration
-          CommandBarPopup cmdSimConf2 = CommandBarPopup.FromID("SimulationStateGallery");
-          cmdSimConf2.Enabled = CommandBarPopupEnableMode.Always;
+          CommandBarPopup.FromID("SimulationStateGallery").Enabled = CommandBarPopupEnableMode.Always;
           break;
       }
     }

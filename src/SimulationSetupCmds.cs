@@ -72,7 +72,7 @@ namespace RobotStudio.UI.Simulation
 					{
 						System.Windows.Forms.Control setuptab = CreateSimulationSetup();
 						// The document tab takes the button's caption as its title.
-						UIEnvironment.Windows.Add(new DocumentWindow("SimulationSetup", setuptab, ((CommandBarButton)CommandBarButton.FromID(e.Id)).Caption));
+						UIEnvironment.Windows.Add(new DocumentWindow("SimulationSetup", setuptab, CommandBarButton.FromID(e.Id).Caption));
 					}
 					break;
 				case "SimulationEntryPoint":

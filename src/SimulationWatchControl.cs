@@ -330,17 +330,17 @@ namespace RobotStudio.UI.Simulation
         private void allItem_Click(object sender, EventArgs e)
         {
             ToolStripMenuItem tsiAll = (ToolStripMenuItem)sender;
-            ToolStripMenuItem tsi1 = (ToolStripMenuItem)tsiAll.OwnerItem;
-            foreach (ToolStripItem tsi2 in tsi1.DropDownItems)
+            ToolStripMenuItem tsiOwner = (ToolStripMenuItem)tsiAll.OwnerItem;
+            foreach (ToolStripItem tsi in tsiOwner.DropDownItems)
             {
-                if (tsi2 != tsiAll)
+                if (tsi != tsiAll)
                 {
                     // Stops at the separator so the smart component submenus below it are not
                     // clicked.
-                    if (tsi2 is ToolStripSeparator)
+                    if (tsi is ToolStripSeparator)
                         break;
                     else
-                        tsi2.PerformClick();
+                        tsi.PerformClick();
                 }
             }
         }
@@ -500,7 +500,7 @@ namespace RobotStudio.UI.Simulation
             foreach (ListViewItem lvi in this.listView1.Items)
             {
                 ProjectObject obj = lvi.Tag as ProjectObject;
-                if ((changedObj == null || obj == changedObj))
+                if (changedObj == null || obj == changedObj)
                 {
                     // inside a project?
                     if (obj.ContainingProject != Project.ActiveProject)
@@ -547,14 +547,12 @@ namespace RobotStudio.UI.Simulation
             object valueObj = FindValueObject(lvi);
             if (valueObj is DynamicProperty)
             {
-                DynamicProperty prop = ((DynamicProperty)valueObj);
-                return prop.ValueType;
+                return ((DynamicProperty)valueObj).ValueType;
             }
             else if (valueObj is IOSignal)
             {
-                IOSignal io = ((IOSignal)valueObj);
                 // For a signal, the type is that of its current value.
-                return io.Value.GetType();
+                return ((IOSignal)valueObj).Value.GetType();
             }
             return null;
         }
@@ -573,13 +571,11 @@ namespace RobotStudio.UI.Simulation
             object valueObj = FindValueObject(lvi);
             if (valueObj is DynamicProperty)
             {
-                DynamicProperty prop = ((DynamicProperty)valueObj);
-                return prop.Value;
+                return ((DynamicProperty)valueObj).Value;
             }
             else if (valueObj is IOSignal)
             {
-                IOSignal io = ((IOSignal)valueObj);
-                return io.Value;
+                return ((IOSignal)valueObj).Value;
             }
             return null;
         }

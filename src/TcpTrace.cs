@@ -93,7 +93,7 @@ namespace RobotStudio.UI.Simulation {
 
         /// <summary>
         /// Sinks are reused across runs. Every sink still enabled after the setup loop belongs to a
-        /// robot in this run. Sinks left disabled by the last Completed state belong to robots no
+        /// robot in this run. Sinks left disabled by the last Stopped state belong to robots no
         /// longer simulated and are dropped below.
         /// </summary>
         private static void Simulator_Starting(object sender, CancelEventArgs e) {
@@ -146,7 +146,7 @@ namespace RobotStudio.UI.Simulation {
                     sink.ClearTrace();
                 }
             }
-            // Subscribed on every start and removed on Completed, so exactly one tick handler is
+            // Subscribed on every start and removed on Stopped, so exactly one tick handler is
             // attached per run.
             Simulator.Tick += Simulator_Tick;
         }
@@ -163,8 +163,7 @@ namespace RobotStudio.UI.Simulation {
 
         private static void Simulator_Tick(object sender, EventArgs e) {
             foreach (var s in _sinks.Values) {
-                // The cast goes through object because the event declares plain EventArgs.
-                s.OnTick(((TickEventArgs)(object)e).Time);
+                s.OnTick(((TickEventArgs)e).Time);
             }
         }
 
@@ -192,11 +191,11 @@ namespace RobotStudio.UI.Simulation {
 
             TcpTraceData data = null;
             if (!_data.TryGetValue(robot, out data)) {
-                string json = null;
-                if (robot.Attributes.TryGetValue("TcpTraceData", out json)) {
+                string xml = null;
+                if (robot.Attributes.TryGetValue("TcpTraceData", out xml)) {
                     var xs = new XmlSerializer(typeof(TcpTraceData));
                     try {
-                        using (var sr = new StringReader(json)) {
+                        using (var sr = new StringReader(xml)) {
                             data = (TcpTraceData)xs.Deserialize(sr);
                         }
                     } catch {

@@ -165,7 +165,7 @@ namespace RobotStudio.UI.Simulation
 
             // On OK the chosen colour is read back from the button's BackColor, so the same
             // handler serves both colour buttons.
-            if (ABBInternal.GUISupport.Services.ShowColorDialog((Button)sender, false))
+            if (ABBInternal.GUISupport.Services.ShowColorDialog(newColorButton, false))
             {
                 if (newColorButton == buttonPrimaryColor)
                     SelectedData.PrimaryColor = newColorButton.BackColor.ToArgb();

@@ -39,12 +39,11 @@ namespace RobotStudio.UI.Simulation.Stopwatch
         /// </summary>
         bool CheckTarget(StopwatchTrigger t, RsIrc5Controller ctrl, string mechUnit, string data)
         {
-            string target = data;
             return t.TriggerType == StopwatchTriggerType.Target &&
                 t.Source != null &&
                 t.Source.Parent == ctrl &&
                 t.Source.Name == mechUnit &&
-                t.Name == target;
+                t.Name == data;
         }
 
         bool CheckSignal(StopwatchTrigger t, object source, string signal, object value)

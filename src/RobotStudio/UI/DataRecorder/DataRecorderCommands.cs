@@ -90,7 +90,7 @@ namespace RobotStudio.UI.DataRecorder
 					{
 						// Reuses the setup window tagged with this sink, so each sink gets one
 						// window.
-						SignalSetupWindow sw = UIEnvironment.Windows.FindWindows<SignalSetupWindow>().Where(w => w.Tag == sink).FirstOrDefault() as SignalSetupWindow;
+						SignalSetupWindow sw = UIEnvironment.Windows.FindWindows<SignalSetupWindow>().Where(w => w.Tag == sink).FirstOrDefault();
 						if (sw == null)
 						{
 							sw = new SignalSetupWindow(sink.DataRecorder, false);
@@ -134,7 +134,7 @@ namespace RobotStudio.UI.DataRecorder
 			DataRecorderDBSink sink = StationSinkManager.GetCurrentSink(false);
 			if (sink != null)
 			{
-				SignalSetupWindow sw = UIEnvironment.Windows.FindWindows<SignalSetupWindow>().Where(w => w.Tag == sink).FirstOrDefault() as SignalSetupWindow;
+				SignalSetupWindow sw = UIEnvironment.Windows.FindWindows<SignalSetupWindow>().Where(w => w.Tag == sink).FirstOrDefault();
 				if (sw != null)
 				{
 					sw.UpdateStatus(Simulator.State == SimulationState.Running || Simulator.State == SimulationState.Resumed);
