@@ -1,4 +1,4 @@
-// Jobs 9, 13, 14: reset conveyor, conveyor speed tool, conveyor object source commands.
+// Reset conveyor, conveyor speed tool, conveyor object source commands.
 using System.Linq;
 using System.Windows.Forms;
 using ABB.Robotics.Math;

@@ -1,4 +1,4 @@
-// Jobs 1-5: simulation control, reset, simulator callbacks, time pane, project change.
+// Simulation control, reset, simulator callbacks, time pane, project change.
 using System;
 using System.IO;
 using System.Linq;
